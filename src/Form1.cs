@@ -33,7 +33,7 @@ namespace HIDBootLoader
                     {
                         if (indexString < maxRows)
                         {
-                            document.Text = new string(languageStrings[indexString]);
+                            document.Text = new string(Module1.LanguageStrings[indexString]);
                         }
 
                     }
@@ -45,7 +45,7 @@ namespace HIDBootLoader
                     {
                         if (indexString < maxRows)
                         {
-                            document.Text = new string(languageStrings[indexString]);
+                            document.Text = new string(Module1.LanguageStrings[indexString]);
                         }
                     }
                 }
@@ -56,7 +56,7 @@ namespace HIDBootLoader
                     {
                         if (indexString < maxRows)
                         {
-                            document.Text = new string(languageStrings[indexString]);
+                            document.Text = new string(Module1.LanguageStrings[indexString]);
                         }
                     }
                 }
@@ -69,7 +69,7 @@ namespace HIDBootLoader
                     {
                         if (indexString < maxRows)
                         {
-                            document.Text = new string(languageStrings[indexString]);
+                            document.Text = new string(Module1.LanguageStrings[indexString]);
                         }
                     }
 
@@ -92,7 +92,7 @@ namespace HIDBootLoader
                         {
                             if (indexString < maxRows)
                             {
-                                pointer.HeaderText = new string(languageStrings[indexString]);
+                                pointer.HeaderText = new string(Module1.LanguageStrings[indexString]);
                             }
 
                         }
@@ -112,7 +112,7 @@ namespace HIDBootLoader
                         {
                             if (indexString < maxRows)
                             {
-                                pointer.Text = new string(languageStrings[indexString]);
+                                pointer.Text = new string(Module1.LanguageStrings[indexString]);
                             }
                         }
                     }

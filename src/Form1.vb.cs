@@ -111,7 +111,7 @@ namespace HIDBootLoader
         {
             label_WMBusRicercaContatoriLocaleTotaliCorrente.Text = "-";
             label_WMBusRicercaContatoriLocaleNuoviCorrente.Text = "-";
-            label_WMBusRicercaContatoriStatoCorrente.Text = new string(Module1.avr[0x93]);
+            label_WMBusRicercaContatoriStatoCorrente.Text = new string(Module1.LanguageStrings[0x93]);
             progressBar_WMBusRicercaContatoriLocale.Value = 0;
             // Clearing the grid's child controls leaves its rows as they are.
             dgvListaContatoriRepeater.Controls.Clear();
@@ -356,89 +356,89 @@ namespace HIDBootLoader
             switch (Convert.ToInt16(id_medium, 0x10))
             {
                 case 0:
-                    barry = new string(Module1.avr[0xbb]);
+                    barry = new string(Module1.LanguageStrings[0xbb]);
                     break;
 
                 case 1:
-                    barry = new string(Module1.avr[0xbc]);
+                    barry = new string(Module1.LanguageStrings[0xbc]);
                     break;
 
                 case 2:
-                    barry = new string(Module1.avr[0xbd]);
+                    barry = new string(Module1.LanguageStrings[0xbd]);
                     break;
 
                 case 3:
-                    barry = new string(Module1.avr[0xbe]);
+                    barry = new string(Module1.LanguageStrings[0xbe]);
                     break;
 
                 case 4:
-                    barry = new string(Module1.avr[0xbf]);
+                    barry = new string(Module1.LanguageStrings[0xbf]);
                     break;
 
                 case 5:
-                    barry = new string(Module1.avr[0xc0]);
+                    barry = new string(Module1.LanguageStrings[0xc0]);
                     break;
 
                 case 6:
-                    barry = new string(Module1.avr[0xc1]);
+                    barry = new string(Module1.LanguageStrings[0xc1]);
                     break;
 
                 case 7:
-                    barry = new string(Module1.avr[0xc2]);
+                    barry = new string(Module1.LanguageStrings[0xc2]);
                     break;
 
                 case 8:
-                    barry = new string(Module1.avr[0xc3]);
+                    barry = new string(Module1.LanguageStrings[0xc3]);
                     break;
 
                 case 9:
-                    barry = new string(Module1.avr[0xc4]);
+                    barry = new string(Module1.LanguageStrings[0xc4]);
                     break;
 
                 case 10:
-                    barry = new string(Module1.avr[0xc5]);
+                    barry = new string(Module1.LanguageStrings[0xc5]);
                     break;
 
                 case 11:
-                    barry = new string(Module1.avr[0xc6]);
+                    barry = new string(Module1.LanguageStrings[0xc6]);
                     break;
 
                 case 12:
-                    barry = new string(Module1.avr[0xc7]);
+                    barry = new string(Module1.LanguageStrings[0xc7]);
                     break;
 
                 case 13:
-                    barry = new string(Module1.avr[200]);
+                    barry = new string(Module1.LanguageStrings[200]);
                     break;
 
                 case 14:
-                    barry = new string(Module1.avr[0xc9]);
+                    barry = new string(Module1.LanguageStrings[0xc9]);
                     break;
 
                 case 15:
-                    barry = new string(Module1.avr[0xca]);
+                    barry = new string(Module1.LanguageStrings[0xca]);
                     break;
 
                 case 22:
-                    barry = new string(Module1.avr[0xcb]);
+                    barry = new string(Module1.LanguageStrings[0xcb]);
                     break;
 
                 case 23:
-                    barry = new string(Module1.avr[0xcc]);
+                    barry = new string(Module1.LanguageStrings[0xcc]);
                     break;
 
                 case 24:
-                    barry = new string(Module1.avr[0xcd]);
+                    barry = new string(Module1.LanguageStrings[0xcd]);
                     break;
 
                 case 25:
-                    barry = new string(Module1.avr[0xce]);
+                    barry = new string(Module1.LanguageStrings[0xce]);
                     break;
 
                 // Every code without its own case, including 16 to 21, falls through to one shared
                 // text.
                 default:
-                    barry = new string(Module1.avr[0xcf]);
+                    barry = new string(Module1.LanguageStrings[0xcf]);
                     break;
             }
 
@@ -563,7 +563,7 @@ namespace HIDBootLoader
                     // Continue without asking when nothing is selected yet or the edit fields
                     // still match the stored device. Otherwise ask, and switch only if the user
                     // answers Yes, so pending edits are dropped only with consent.
-                    if (flag2 || flag || (MessageBox.Show(new string(Module1.avr[0x152]), SWName, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes))
+                    if (flag2 || flag || (MessageBox.Show(new string(Module1.LanguageStrings[0x152]), SWName, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes))
                     {
                         SelectedWirelessDeviceS = (TWirelessDevice)SDevices.GetByIndex(e.RowIndex);
                         txtWMBusCognome.Text = SelectedWirelessDeviceS.getCognome();
@@ -643,7 +643,7 @@ namespace HIDBootLoader
                             SelectedWirelessDeviceR.getCitta(), 
                             SelectedWirelessDeviceR.getNote()) && SelectedWirelessDeviceR.CompareNote(textBox_WMBusRicercaContatoriLocaleLabel1DB.Text, textBox_WMBusRicercaContatoriLocaleLabel2DB.Text);
                     }
-                    if (flag2 || flag || (MessageBox.Show(new string(Module1.avr[0x152]), SWName, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes))
+                    if (flag2 || flag || (MessageBox.Show(new string(Module1.LanguageStrings[0x152]), SWName, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes))
                     {
                         // The selection is taken by position from DDevices, so the grid rows must
                         // be in the same order as DDevices.
