@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -124,31 +125,129 @@ namespace HIDBootLoader
             return rows;
         }
 
+        /// <summary>
+        /// The plant list: one button per plant, its Tag the plant id for btnImpianto_Click.
+        /// </summary>
         private void PannelloListaImpianti()
         {
+            PannelliOff();
+            PannelliMenuOff();
+            panel_MenuTopSelezionaImpianto.Visible = true;
             panel_ListaImpianti.Visible = true;
+            tableLayoutPanelImpianti.Controls.Clear();
+            foreach (string[] impianto in QuerySQL("SELECT ID, NOME FROM IMPIANTI ORDER BY NOME"))
+            {
+                Button button = new Button { Text = impianto[1], Tag = impianto[0], Size = new Size(200, 60), BackColor = Color.White };
+                button.Click += btnImpianto_Click;
+                tableLayoutPanelImpianti.Controls.Add(button);
+            }
         }
 
+        /// <summary>
+        /// The chosen plant's data in panel_InfoImpianto, with the plant's own top menu.
+        /// </summary>
         private void mostraDatiImpianti(int id)
         {
+            string[] impianto = QuerySQL("SELECT NOME, INDIRIZZO, CITTA, DATA_INSTALLAZIONE, NOTE FROM IMPIANTI WHERE ID = ?", id)[0];
+            string testo = "";
+            for (int i = 0; i < impianto.Length; i++)
+            {
+                testo += new string(Module1.LanguageStrings[20 + i]) + ": " + impianto[i] + Environment.NewLine;
+            }
+            PannelliOff();
+            PannelliMenuOff();
+            ClearMenuTopHover();
+            label_InfoImpianto.Text = testo;
+            panel_InfoImpianto.Visible = true;
+            panel_MenuTopImpianto.Visible = true;
+            UpdateMenuTop();
         }
 
         private void VisualizzaPannello_AnagraficaImpianto()
         {
+            string[] impianto = QuerySQL("SELECT NOME, INDIRIZZO, CITTA, DATA_INSTALLAZIONE, NOTE FROM IMPIANTI WHERE ID = ?", Module1.SelectedImpiantoId)[0];
+            tbNomeImpianto.Text = impianto[0];
+            tbIndirizzoImpianto.Text = impianto[1];
+            tbCittaImpianto.Text = impianto[2];
+            tbDataInstallazione.Text = impianto[3];
+            tbNoteImpianto.Text = impianto[4];
+            PannelliOff();
             panel_AnagraficaImpianto.Visible = true;
         }
 
+        /// <summary>
+        /// The readings desk: the plants for the plant filter (names, and their ids in the same
+        /// order in the hidden combo), then the readings that pass the filters.
+        /// </summary>
         private void PannelloListaLetture()
         {
+            comboBox_LettureSelezioneImpianto.Items.Clear();
+            comboBox_LettureSelezioneImpiantoId.Items.Clear();
+            foreach (string[] impianto in QuerySQL("SELECT ID, NOME FROM IMPIANTI ORDER BY NOME"))
+            {
+                comboBox_LettureSelezioneImpiantoId.Items.Add(impianto[0]);
+                comboBox_LettureSelezioneImpianto.Items.Add(impianto[1]);
+            }
             panel_DeskLetture.Visible = true;
+            UpdateTableLayoutLetture();
         }
 
+        /// <summary>
+        /// One button per reading that passes the filters: the chosen plant, when filtering by
+        /// plant; the whole days from dateTimePicker_LettureFrom to _To, when filtering by date.
+        /// Dates are ISO text (yyyy-MM-dd), so they compare as text.
+        /// </summary>
         private void UpdateTableLayoutLetture()
         {
+            int indice = comboBox_LettureSelezioneImpianto.SelectedIndex;
+            int perImpianto = radioButton_FiltraLetturePerImpianto.Checked && indice >= 0 ? 1 : 0;
+            int perData = radioButton_FiltraLetturePerData.Checked ? 1 : 0;
+            List<string[]> letture = QuerySQL("SELECT L.ID, L.DATA, I.NOME FROM LETTURE L JOIN IMPIANTI I ON I.ID = L.ID_IMPIANTO"
+                + " WHERE (? = 0 OR L.ID_IMPIANTO = ?) AND (? = 0 OR L.DATA BETWEEN ? AND ?) ORDER BY L.DATA, I.NOME",
+                perImpianto, perImpianto == 1 ? Convert.ToInt32(comboBox_LettureSelezioneImpiantoId.Items[indice]) : 0,
+                perData, dateTimePicker_LettureFrom.Value.ToString("yyyy-MM-dd"), dateTimePicker_LettureTo.Value.ToString("yyyy-MM-dd"));
+            tableLayoutPanelLetture.Controls.Clear();
+            foreach (string[] lettura in letture)
+            {
+                Button button = new Button { Text = lettura[1] + "   " + lettura[2], Tag = lettura[0], Size = new Size(400, 40), BackColor = Color.White };
+                button.Click += btnLettura_Click;
+                tableLayoutPanelLetture.Controls.Add(button);
+            }
         }
 
+        /// <summary>
+        /// A reading chosen: its meters in dataGridView_LetturaListaContatori, one row per
+        /// ID_CONTATORE_LETTURA, which column 5 keeps for UpdateTableDatiLettura.
+        /// </summary>
+        private void btnLettura_Click(object sender, EventArgs e)
+        {
+            PannelliOff();
+            dataGridView_LetturaListaContatori.Rows.Clear();
+            dataGridView_LetturaListaContatori.Tag = "-1";
+            dataGridView_LettureDatiContatore.Rows.Clear();
+            dataGridView_LettureDatiContatore.Tag = "-1";
+            foreach (string[] contatore in QuerySQL("SELECT MATRICOLA, COSTRUTTORE, MEDIUM, NOME_DISPOSITIVO, COUNT(*), ID_CONTATORE_LETTURA FROM LETTURE_CONTATORI"
+                + " WHERE ID_LETTURA = ? GROUP BY ID_CONTATORE_LETTURA ORDER BY ID_CONTATORE_LETTURA", Convert.ToInt32(((Button)sender).Tag)))
+            {
+                contatore[1] = Contatore_ManufCodeDecode(contatore[1]);
+                contatore[2] = Contatore_MediumDecode(contatore[2]);
+                dataGridView_LetturaListaContatori.Rows.Add(contatore);
+            }
+            panel_Lettura.Visible = true;
+        }
+
+        /// <summary>
+        /// The records of one meter of a reading from table (LETTURE_CONTATORI or
+        /// LETTURE_CONTATORI_TEMP); log 1 keeps only those flagged for the log.
+        /// </summary>
         private void UpdateTableDatiLettura(DataGridView grid, string key, string table, int log)
         {
+            grid.Rows.Clear();
+            foreach (string[] record in QuerySQL("SELECT DESCRIZIONE, VALORE, UNITA, CHECK_LOG FROM " + table
+                + " WHERE ID_CONTATORE_LETTURA = ?" + (log == 1 ? " AND CHECK_LOG = 1" : ""), key))
+            {
+                grid.Rows.Add(record);
+            }
         }
     }
 }

@@ -319,7 +319,7 @@ namespace HIDBootLoader
             dataGridView_SetupContatoriDatablock = AddGrid(panel_CMBusSetupContatori, 10, 270, 420, 200, "54", "37", "53");
             tableLayoutPanel_SetupContatoriDBInfo = AddTable(panel_CMBusSetupContatori, 10, 480, 420, 200, 2);
             panel_SetupContatoriDettagli = Add(new Panel(), panel_CMBusSetupContatori, "", 440, 10, 480, 420);
-            string[] captions = { "51", "33", "55", "56", "57", "58", "59", "60", "61", "62", "32" };
+            string[] captions = { "51", "33", "55", "56", "59", "62", "95", "96", "52", "60", "61", "32" };
             for (int i = 0; i < captions.Length; i++)
             {
                 Add(new Label(), panel_SetupContatoriDettagli, captions[i], 0, 5 + i * 28, 130, 22);
