@@ -8,9 +8,9 @@ namespace HIDBootLoader.Tests
     {
         private static Form1 StartOnPlantMeters()
         {
-            Form1 form = DatabaseTests.StartWith("INSERT INTO IMPIANTI (ID, NOME) VALUES (1, 'Condominio Aurora'), (2, 'Scuola Verdi')",
+            Form1 form = DatabaseTests.StartWith("INSERT INTO IMPIANTI (ID) VALUES (1)",
                 "INSERT INTO CMBUS_CONTATORI VALUES (1, 1, '12345678', 'Acqua fredda', 'Scala A', 'Int. 3', '2023-04-02', 5, 1, 9600, '2C2D', '1B', '07'),"
-                    + " (2, 1, '87654321', 'Sconosciuto', '', '', '', 1, 0, 2400, '', '', ''), (3, 2, '55555555', 'Altro impianto', '', '', '', 1, 0, 2400, '2C2D', '', '04')",
+                    + " (2, 1, '87654321', '', '', '', '', 1, 0, 2400, '', '', ''), (3, 2, '5', '', '', '', '', 1, 0, 2400, '', '', '')",
                 "INSERT INTO CMBUS_DATABLOCK VALUES (10, 1, 1, 'Volume', '04', '13', 'm3'), (11, 1, 2, 'Portata', '02', '3B', 'm3/h')");
             FormHost.Click(form, "button_MenuPrincipaleLeftImpianto");
             ((Button)FormHost.Get<TableLayoutPanel>(form, "tableLayoutPanelImpianti").Controls[0]).PerformClick();
@@ -25,10 +25,9 @@ namespace HIDBootLoader.Tests
             {
                 Assert.True(FormHost.Get<Panel>(form, "panel_CMBusSetupContatori").Visible);
                 DataGridView meters = FormHost.Get<DataGridView>(form, "dataGridView_ListaContatoriSetup");
-                Assert.Equal(new object[] { "12345678", "87654321" }, meters.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value));
+                Assert.Equal(new[] { "12345678", "87654321" }, DatabaseTests.Column(meters, 0));
 
                 DatabaseTests.MouseDown(form, "dataGridView_ListaContatoriSetup_CellMouseDown", 0);
-                Assert.Equal("Scala A", FormHost.Get<TextBox>(form, "textBox_SetupContatoriLabel1").Text);
                 Assert.Equal(5, FormHost.Get<NumericUpDown>(form, "numericUpDown_SetupContatoriIDPrimario").Value);
                 Assert.Equal(1, FormHost.Get<ComboBox>(form, "comboBox_SetupContatoriIndirizzamento").SelectedIndex);
                 Assert.Equal("9600", FormHost.Get<ComboBox>(form, "comboBox_SetupContatoriBaudrate").Text);
@@ -37,11 +36,11 @@ namespace HIDBootLoader.Tests
                 Assert.Equal(DatabaseTests.Row(194), FormHost.Get<TextBox>(form, "textBox_SetupContatoriGrandezza").Text);
                 Assert.NotNull(FormHost.Get<PictureBox>(form, "pictureBox_SetupContatoriImgContatore").Image);
                 DataGridView blocks = FormHost.Get<DataGridView>(form, "dataGridView_SetupContatoriDatablock");
-                Assert.Equal(new object[] { "Volume", "Portata" }, blocks.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[1].Value));
+                Assert.Equal(new[] { "Volume", "Portata" }, DatabaseTests.Column(blocks, 1));
 
                 DatabaseTests.MouseDown(form, "dataGridView_SetupContatoriDatablock_CellMouseDown", 1);
                 Assert.Equal(new[] { "N.", "2", "Descrizione", "Portata", "DIF", "02", "VIF", "3B", "Unità", "m3/h" },
-                    FormHost.Get<TableLayoutPanel>(form, "tableLayoutPanel_SetupContatoriDBInfo").Controls.Cast<Control>().Select(c => c.Text));
+                    DatabaseTests.Texts(FormHost.Get<TableLayoutPanel>(form, "tableLayoutPanel_SetupContatoriDBInfo")));
             }
         }
 

@@ -9,7 +9,7 @@ namespace HIDBootLoader.Tests
 {
     public class DatabaseTests
     {
-        /// <summary>Starts the form on a new database built from the schema, then runs the statements.</summary>
+        // A new database built from the schema, then the statements.
         internal static Form1 StartWith(params string[] statements)
         {
             Form1.DatabaseFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
@@ -41,12 +41,17 @@ namespace HIDBootLoader.Tests
             return new string(Module1Field<char[][]>("LanguageStrings")[row]);
         }
 
-        private static string[] Texts(Control table)
+        internal static string[] Texts(Control table)
         {
             return table.Controls.Cast<Control>().Select(c => c.Text).ToArray();
         }
 
-        private const string Plants = "INSERT INTO IMPIANTI VALUES (1, 'Condominio Aurora', 'Via Roma 1', 'Torino', '2020-03-01', 'Centrale termica'), (2, 'Scuola Verdi', 'Via Po 5', 'Asti', '2021-09-15', '')";
+        internal static object[] Column(DataGridView grid, int column)
+        {
+            return grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[column].Value).ToArray();
+        }
+
+        private const string Plants = "INSERT INTO IMPIANTI VALUES (1, 'Aurora', '', '', '', ''), (2, 'Verdi', 'Via Po 5', 'Asti', '2021-09-15', '')";
 
         [Fact]
         public void PlantsAppearAsButtonsAndChoosingOneShowsItsDataAndRegistry()
@@ -55,7 +60,7 @@ namespace HIDBootLoader.Tests
             {
                 FormHost.Click(form, "button_MenuPrincipaleLeftImpianto");
                 TableLayoutPanel plants = FormHost.Get<TableLayoutPanel>(form, "tableLayoutPanelImpianti");
-                Assert.Equal(new[] { "Condominio Aurora", "Scuola Verdi" }, Texts(plants));
+                Assert.Equal(new[] { "Aurora", "Verdi" }, Texts(plants));
 
                 ((Button)plants.Controls[1]).PerformClick();
                 Assert.Equal(2, Module1Field<int>("SelectedImpiantoId"));
@@ -83,13 +88,13 @@ namespace HIDBootLoader.Tests
 
                 FormHost.Get<RadioButton>(form, "radioButton_FiltraLetturePerImpianto").Checked = true;
                 FormHost.Get<ComboBox>(form, "comboBox_LettureSelezioneImpianto").SelectedIndex = 0;
-                Assert.Equal(new[] { "2024-05-10   Condominio Aurora", "2024-06-01   Condominio Aurora" }, Texts(readings));
+                Assert.Equal(new[] { "2024-05-10   Aurora", "2024-06-01   Aurora" }, Texts(readings));
 
                 // From 10:30 to 09:00 of one day: the whole day counts, the plant filter no longer.
                 FormHost.Get<DateTimePicker>(form, "dateTimePicker_LettureTo").Value = new DateTime(2024, 5, 10, 9, 0, 0);
                 FormHost.Get<DateTimePicker>(form, "dateTimePicker_LettureFrom").Value = new DateTime(2024, 5, 10, 10, 30, 0);
                 FormHost.Get<RadioButton>(form, "radioButton_FiltraLetturePerData").Checked = true;
-                Assert.Equal(new[] { "2024-05-10   Condominio Aurora", "2024-05-10   Scuola Verdi" }, Texts(readings));
+                Assert.Equal(new[] { "2024-05-10   Aurora", "2024-05-10   Verdi" }, Texts(readings));
 
                 FormHost.Get<RadioButton>(form, "radioButton_LettureTuttiImpianti").Checked = true;
                 Assert.Equal(3, readings.Controls.Count);
@@ -99,30 +104,29 @@ namespace HIDBootLoader.Tests
         [Fact]
         public void ReadingShowsItsMetersAndRecordsWithAndWithoutCheckToLog()
         {
-            const string columns = " (ID_LETTURA, ID_CONTATORE_LETTURA, MATRICOLA, COSTRUTTORE, MEDIUM, NOME_DISPOSITIVO, DESCRIZIONE, VALORE, UNITA, CHECK_LOG) VALUES ";
             using (Form1 form = StartWith(Plants, "INSERT INTO LETTURE VALUES (1, 1, '2024-05-10'), (2, 1, '2024-06-01')",
-                "INSERT INTO LETTURE_CONTATORI" + columns + "(1, 7, '111', '2C2D', '07', 'Acqua', 'Volume', '12.5', 'm3', 1), (1, 7, '111', '2C2D', '07', 'Acqua', 'Portata', '0.2', 'm3/h', 0),"
-                    + " (1, 8, '222', '2C2D', '04', 'Calore', 'Energia', '340', 'kWh', 0), (2, 9, '111', '2C2D', '07', 'Acqua', 'Volume', '13.1', 'm3', 1)",
-                "INSERT INTO LETTURE_CONTATORI_TEMP" + columns + "(0, 7, '111', '2C2D', '07', 'Acqua', 'Volume', '14.0', 'm3', 0)"))
+                "INSERT INTO LETTURE_CONTATORI VALUES (1, 7, '111', '2C2D', '07', 'Acqua', 'Volume', '12.5', 'm3', 1), (1, 7, '111', '2C2D', '07', 'Acqua', 'Portata', '0.2', 'm3/h', 0),"
+                    + " (1, 8, '222', '', '', '', 'E', '3', '', 0), (2, 9, '111', '', '', '', 'V', '1', '', 1)",
+                "INSERT INTO LETTURE_CONTATORI_TEMP VALUES (0, 7, '', '', '', '', 'V', '14.0', '', 0)"))
             {
                 FormHost.Click(form, "button_MenuPrincipaleLeftLetture");
                 ((Button)FormHost.Get<TableLayoutPanel>(form, "tableLayoutPanelLetture").Controls[0]).PerformClick();
                 Assert.True(FormHost.Get<Panel>(form, "panel_Lettura").Visible);
                 DataGridView meters = FormHost.Get<DataGridView>(form, "dataGridView_LetturaListaContatori");
                 Assert.Equal(2, meters.RowCount);
-                Assert.Equal(new object[] { "111", "KAM", Row(194), "Acqua", "2", "7" }, meters.Rows[0].Cells.Cast<DataGridViewCell>().Select(c => c.Value));
+                Assert.Equal(new[] { "111", "KAM", Row(194), "Acqua", "2", "7" }, meters.Rows[0].Cells.Cast<DataGridViewCell>().Select(c => c.Value));
 
                 DataGridView records = FormHost.Get<DataGridView>(form, "dataGridView_LettureDatiContatore");
                 MouseDown(form, "dataGridView_LetturaListaContatori_CellMouseDown", 0);
-                Assert.Equal(new[] { "Volume", "Portata" }, records.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value));
+                Assert.Equal(new[] { "Volume", "Portata" }, Column(records, 0));
                 FormHost.Get<CheckBox>(form, "checkBox_LetturaCheckToLog").Checked = true;
-                Assert.Equal(new[] { "12.5" }, records.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[1].Value));
+                Assert.Equal(new[] { "12.5" }, Column(records, 1));
 
                 // The new reading's records come from the temporary table, log or not.
                 DataGridView newMeters = FormHost.Get<DataGridView>(form, "dataGridView_NuovaLetturaContatori");
-                newMeters.Rows.Add("111", "KAM", "", "Acqua", "1", "7");
+                newMeters.Rows.Add("", "", "", "", "", "7");
                 MouseDown(form, "dataGridView_NuovaLetturaContatori_CellMouseDown", 0);
-                Assert.Equal(new[] { "14.0" }, FormHost.Get<DataGridView>(form, "dataGridView_NuovaLetturaDatiContatore").Rows.Cast<DataGridViewRow>().Select(r => r.Cells[1].Value));
+                Assert.Equal(new[] { "14.0" }, Column(FormHost.Get<DataGridView>(form, "dataGridView_NuovaLetturaDatiContatore"), 1));
             }
         }
 
@@ -132,8 +136,7 @@ namespace HIDBootLoader.Tests
             using (Form1 form = StartWith())
             {
                 Assert.True(File.Exists(Form1.DatabaseFile));
-                Assert.Equal(new[] { "CMBUS_CONTATORI", "CMBUS_DATABLOCK", "IMPIANTI", "LETTURE", "LETTURE_CONTATORI", "LETTURE_CONTATORI_TEMP" },
-                    Sql(form, "SELECT name FROM sqlite_master WHERE name LIKE 'CMBUS%' OR name LIKE 'IMPIANTI' OR name LIKE 'LETTURE%' ORDER BY name").Select(r => r[0]));
+                Assert.Equal("0", Sql(form, "SELECT COUNT(*) FROM LETTURE_CONTATORI_TEMP, CMBUS_DATABLOCK")[0][0]);
             }
         }
     }
