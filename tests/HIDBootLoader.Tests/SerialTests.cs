@@ -1,0 +1,85 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace HIDBootLoader.Tests
+{
+    /// <summary>The RS232 M-Bus port test, against the stand-in meter stubs/mbus_meter.py on a pty.</summary>
+    public class SerialTests
+    {
+        [Fact]
+        public void TestCOMReadsTheMeter()
+        {
+            Assert.Equal(new[] { "Test Porta RS232...", "Lettura contatore da Porta RS232 OK" }, TestCOM("ok"));
+        }
+
+        [Fact]
+        public void TestCOMAsksForAPortWhenTheFieldIsEmpty()
+        {
+            Assert.Equal(new[] { "Seleziona la COM da usare" }, TestCOM(null));
+        }
+
+        [Fact]
+        public void TestCOMReportsAWrongCheckByte()
+        {
+            Assert.Equal(new[] { "Test Porta RS232...", "Errore Porta RS232...checksum errata" }, TestCOM("badcheck"));
+        }
+
+        [Fact]
+        public void TestCOMReportsASilentMeter()
+        {
+            Assert.Equal(new[] { "Test Porta RS232...", "Errore Porta RS232...SELECT DEVICE nessuna risposta" }, TestCOM("silent"));
+        }
+
+        /// <summary>Starts the stand-in in the given mode (none for null), types its port and clicks
+        /// the test button on the settings panel; returns the lines the click added to listBox1.</summary>
+        private static string[] TestCOM(string mode)
+        {
+            Process meter = null;
+            string port = string.Empty;
+            try
+            {
+                if (mode != null)
+                {
+                    meter = Process.Start(new ProcessStartInfo("python3", "\"" + MeterScript() + "\" --mode " + mode)
+                    {
+                        UseShellExecute = false,
+                        RedirectStandardOutput = true
+                    });
+                    port = meter.StandardOutput.ReadLine();
+                }
+                using (Form1 form = FormHost.Start())
+                {
+                    FormHost.Click(form, "button_MenuPrincipaleLeftImpostazioni");
+                    ListBox log = FormHost.Get<ListBox>(form, "listBox1");
+                    int before = log.Items.Count;
+                    FormHost.Get<ComboBox>(form, "cb_SelectCOMUart1").Text = port;
+                    FormHost.Click(form, "btn_TestCOM1");
+                    return log.Items.Cast<string>().Skip(before).ToArray();
+                }
+            }
+            finally
+            {
+                if (meter != null)
+                {
+                    meter.Kill();
+                    meter.WaitForExit();
+                    meter.Dispose();
+                }
+            }
+        }
+
+        private static string MeterScript()
+        {
+            DirectoryInfo folder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(folder.FullName, "stubs", "mbus_meter.py")))
+            {
+                folder = folder.Parent;
+            }
+            return Path.Combine(folder.FullName, "stubs", "mbus_meter.py");
+        }
+    }
+}
