@@ -78,10 +78,7 @@ namespace HIDBootLoader
             return value.ToString("X" + (bytes * 2));
         }
 
-        /// <summary>
-        /// Asks Windows for WM_DEVICECHANGE on the HID interface class: a DEV_BROADCAST_DEVICEINTERFACE
-        /// (size, type 5 = device interface, reserved, class GUID) sent to this window's handle.
-        /// </summary>
+        // WM_DEVICECHANGE for the HID interface class: DEV_BROADCAST_DEVICEINTERFACE (size, type 5, 0, GUID).
         private unsafe void RegisterForDeviceNotifications()
         {
             Guid hidGuid;
@@ -89,7 +86,6 @@ namespace HIDBootLoader
             byte* filter = stackalloc byte[32];
             *(uint*)filter = 32;
             *(uint*)(filter + 4) = 5;
-            *(uint*)(filter + 8) = 0;
             *(Guid*)(filter + 12) = hidGuid;
             RegisterDeviceNotificationA(Handle, filter, 0);
         }
@@ -136,20 +132,23 @@ namespace HIDBootLoader
             TryToFindMyDevice();
         }
 
-        // Commands, first byte of the 64-byte report (stubs/hid/hidstub.c describes both sets).
-        // Application (PID 003f): 0x01 version ([1] major, [2] minor), 0x09 restart into the bootloader.
-        // Bootloader (PID 003c): 0x02 query, 0x03 config unlock/lock, 0x04 erase, 0x05 program,
-        // 0x06 program complete, 0x07 get data, 0x08 reset into the application.
+        // Commands, the first byte of a report (stubs/hid/hidstub.c lists them): application (PID 003f)
+        // 0x01 version, 0x09 restart into the bootloader; bootloader (PID 003c) 0x02 to 0x08.
+        private unsafe delegate int HidDeviceJob(void* writeHandle, void* readHandle);
 
-        private unsafe void* OpenDevice(uint access)
+        // A worker's job, on handles of its own to the device.
+        private unsafe int RunOnHidDevice(HidDeviceJob job)
         {
-            return CreateFileA(myDevicePathName + 4, access, 0x3, null, 3, 0, null);
+            void* writeHandle = CreateFileA(myDevicePathName + 4, 0x40000000u, 0x3, null, 3, 0, null);
+            void* readHandle = CreateFileA(myDevicePathName + 4, 0x80000000u, 0x3, null, 3, 0, null);
+            int result = job(writeHandle, readHandle);
+            CloseHandle(writeHandle);
+            CloseHandle(readHandle);
+            return result;
         }
 
-        /// <summary>
-        /// A report: id 0, the command, [1..4] the address (LE), [5] the byte count.
-        /// </summary>
-        private byte[] Report(byte command, uint address, byte count)
+        // Report id 0, the command, [1..4] the address (LE), [5] the byte count.
+        private byte[] HidReport(byte command, uint address, byte count)
         {
             byte[] report = new byte[65];
             report[1] = command;
@@ -158,10 +157,8 @@ namespace HIDBootLoader
             return report;
         }
 
-        /// <summary>
-        /// Writes the report and, with a read handle, reads the reply into it.
-        /// </summary>
-        private unsafe bool Exchange(void* writeHandle, void* readHandle, byte[] report)
+        // Writes the report and, given a read handle, reads the reply into it.
+        private unsafe bool HidExchange(void* writeHandle, void* readHandle, byte[] report)
         {
             uint count;
             fixed (byte* buffer = report)
@@ -171,75 +168,81 @@ namespace HIDBootLoader
             }
         }
 
-        /// <summary>
-        /// Asks the bootloader for its memory regions and allocates a buffer of 0xFF for each.
-        /// </summary>
         private unsafe void QueryThreadStart_BL()
         {
-            void* writeHandle = OpenDevice(0x40000000u);
-            void* readHandle = OpenDevice(0x80000000u);
-            byte[] report = Report(0x02, 0, 0);
-            QueryThreadResults = 2;
-            if (Exchange(writeHandle, readHandle, report))
+            QueryThreadResults = RunOnHidDevice(QueryBootloader);
+        }
+
+        // Takes the bootloader's memory regions and allocates a buffer of 0xFF for each.
+        private unsafe int QueryBootloader(void* writeHandle, void* readHandle)
+        {
+            byte[] report = HidReport(0x02, 0, 0);
+            if (!HidExchange(writeHandle, readHandle, report))
             {
-                bytesPerPacket = report[2];
-                // Family 2 (16-bit cores) keeps two bytes at each address, the others one.
-                bytesPerAddress = (byte)(report[3] == 2 ? 2 : 1);
-                memoryRegionsDetected = 0;
-                for (int k = 4; memoryRegionsDetected < 6 && report[k] != 0xFF; k += 9)
-                {
-                    MEMORY_REGION region = new MEMORY_REGION();
-                    region.type = report[k];
-                    region.programmedLocationsBaseAddress = BitConverter.ToUInt32(report, k + 1);
-                    region.sizeInAddress = BitConverter.ToUInt32(report, k + 5);
-                    ckbox_ConfigWordProgramming_restore |= region.type == 3;
-                    uint size = region.sizeInAddress * bytesPerAddress;
-                    byte* data = (byte*)malloc((UIntPtr)size);
-                    for (uint j = 0; j < size; j++)
-                    {
-                        data[j] = 0xFF;
-                    }
-                    if (getMemoryRegion(memoryRegionsDetected) != null)
-                    {
-                        free(getMemoryRegion(memoryRegionsDetected));
-                    }
-                    setMemoryRegion(memoryRegionsDetected, data);
-                    memoryRegions[memoryRegionsDetected++] = region;
-                }
-                QueryThreadResults = 1;
+                return 2;
             }
-            CloseHandle(writeHandle);
-            CloseHandle(readHandle);
+            bytesPerPacket = report[2];
+            // Family 2 (16-bit cores) keeps two bytes at each address, the others one.
+            bytesPerAddress = (byte)(report[3] == 2 ? 2 : 1);
+            memoryRegionsDetected = 0;
+            for (int k = 4; memoryRegionsDetected < 6 && report[k] != 0xFF; k += 9)
+            {
+                MEMORY_REGION region = new MEMORY_REGION();
+                region.type = report[k];
+                region.programmedLocationsBaseAddress = BitConverter.ToUInt32(report, k + 1);
+                region.sizeInAddress = BitConverter.ToUInt32(report, k + 5);
+                ckbox_ConfigWordProgramming_restore |= region.type == 3;
+                uint size = region.sizeInAddress * bytesPerAddress;
+                byte* data = (byte*)malloc((UIntPtr)size);
+                for (uint j = 0; j < size; j++)
+                {
+                    data[j] = 0xFF;
+                }
+                if (getMemoryRegion(memoryRegionsDetected) != null)
+                {
+                    free(getMemoryRegion(memoryRegionsDetected));
+                }
+                setMemoryRegion(memoryRegionsDetected, data);
+                memoryRegions[memoryRegionsDetected++] = region;
+            }
+            return 1;
         }
 
         private unsafe void QueryThreadStart_APP()
         {
-            void* writeHandle = OpenDevice(0x40000000u);
-            void* readHandle = OpenDevice(0x80000000u);
-            byte[] report = Report(0x01, 0, 0);
-            QueryThreadResults = 2;
-            if (Exchange(writeHandle, readHandle, report))
+            QueryThreadResults = RunOnHidDevice((writeHandle, readHandle) =>
             {
+                byte[] report = HidReport(0x01, 0, 0);
+                if (!HidExchange(writeHandle, readHandle, report))
+                {
+                    return 2;
+                }
                 Module1.FWVersionMajor = report[2];
                 Module1.FWVersionMinor = report[3];
                 strFWVer = report[2] + "." + report[3];
-                QueryThreadResults = 1;
-            }
-            CloseHandle(writeHandle);
-            CloseHandle(readHandle);
+                return 1;
+            });
         }
 
         private unsafe void EraseThreadStart()
         {
-            void* writeHandle = OpenDevice(0x40000000u);
-            EraseThreadResults = Exchange(writeHandle, null, Report(0x04, 0, 0)) ? 1 : 2;
-            CloseHandle(writeHandle);
+            EraseThreadResults = RunOnHidDevice((writeHandle, readHandle) => HidExchange(writeHandle, null, HidReport(0x04, 0, 0)) ? 1 : 2);
+        }
+
+        private unsafe void ReadThreadStart()
+        {
+            ReadThreadResults = RunOnHidDevice((writeHandle, readHandle) => ReadRegions(writeHandle, readHandle, false));
+        }
+
+        private unsafe void VerifyThreadStart()
+        {
+            VerifyThreadResults = RunOnHidDevice((writeHandle, readHandle) => ReadRegions(writeHandle, readHandle, true));
         }
 
         /// <summary>
-        /// Reads the regions from the device, into them or (compare) against them; the config
-        /// region is compared only when it is programmed. Returns 1, 2 when an exchange fails, 3 at
-        /// the first mismatch, whose address goes to verifyErrorAddress.
+        /// Reads the device's regions into them or (compare) against them, the config region only
+        /// when it is programmed. Returns 1, 2 when an exchange fails, 3 at the first mismatch, whose
+        /// address goes to verifyErrorAddress.
         /// </summary>
         private unsafe int ReadRegions(void* writeHandle, void* readHandle, bool compare)
         {
@@ -254,8 +257,8 @@ namespace HIDBootLoader
                 for (uint offset = 0; offset < size; offset += bytesPerPacket)
                 {
                     byte count = (byte)Math.Min(bytesPerPacket, size - offset);
-                    byte[] report = Report(0x07, memoryRegions[i].programmedLocationsBaseAddress + offset / bytesPerAddress, count);
-                    if (!Exchange(writeHandle, readHandle, report))
+                    byte[] report = HidReport(0x07, memoryRegions[i].programmedLocationsBaseAddress + offset / bytesPerAddress, count);
+                    if (!HidExchange(writeHandle, readHandle, report))
                     {
                         return 2;
                     }
@@ -277,32 +280,17 @@ namespace HIDBootLoader
             return 1;
         }
 
-        private unsafe void ReadThreadStart()
+        private unsafe void ProgramThreadStart()
         {
-            void* writeHandle = OpenDevice(0x40000000u);
-            void* readHandle = OpenDevice(0x80000000u);
-            ReadThreadResults = ReadRegions(writeHandle, readHandle, false);
-            CloseHandle(writeHandle);
-            CloseHandle(readHandle);
-        }
-
-        private unsafe void VerifyThreadStart()
-        {
-            void* writeHandle = OpenDevice(0x40000000u);
-            void* readHandle = OpenDevice(0x80000000u);
-            VerifyThreadResults = ReadRegions(writeHandle, readHandle, true);
-            CloseHandle(writeHandle);
-            CloseHandle(readHandle);
+            ProgramThreadResults = RunOnHidDevice(ProgramRegions);
         }
 
         /// <summary>
         /// Erases, writes the regions (the config region only with ckbox_ConfigWordProgramming
-        /// checked, unlocked around it), ends with 0x06 and verifies. Results as ReadRegions.
+        /// checked, unlocked around it), sends 0x06 and verifies. Results as ReadRegions.
         /// </summary>
-        private unsafe void ProgramThreadStart()
+        private unsafe int ProgramRegions(void* writeHandle, void* readHandle)
         {
-            void* writeHandle = OpenDevice(0x40000000u);
-            void* readHandle = OpenDevice(0x80000000u);
             bool config = ckbox_ConfigWordProgramming.Checked;
             byteTrattati = 0;
             byteTotali = 0;
@@ -310,7 +298,7 @@ namespace HIDBootLoader
             {
                 byteTotali += memoryRegions[i].type != 3 || config ? 2 * memoryRegions[i].sizeInAddress * bytesPerAddress : 0;
             }
-            bool ok = Exchange(writeHandle, null, Report(0x04, 0, 0));
+            bool ok = HidExchange(writeHandle, null, HidReport(0x04, 0, 0));
             for (byte i = 0; ok && i < memoryRegionsDetected; i++)
             {
                 if (memoryRegions[i].type == 3 && !config)
@@ -318,26 +306,23 @@ namespace HIDBootLoader
                     continue;
                 }
                 // 0x03 takes its flag in [1], the address's low byte: 0 unlocks, 1 locks.
-                ok = memoryRegions[i].type != 3 || Exchange(writeHandle, null, Report(0x03, 0, 0));
+                ok = memoryRegions[i].type != 3 || HidExchange(writeHandle, null, HidReport(0x03, 0, 0));
                 byte* data = getMemoryRegion(i);
                 uint size = memoryRegions[i].sizeInAddress * bytesPerAddress;
                 for (uint offset = 0; ok && offset < size; offset += bytesPerPacket)
                 {
                     byte count = (byte)Math.Min(bytesPerPacket, size - offset);
-                    byte[] report = Report(0x05, memoryRegions[i].programmedLocationsBaseAddress + offset / bytesPerAddress, count);
+                    byte[] report = HidReport(0x05, memoryRegions[i].programmedLocationsBaseAddress + offset / bytesPerAddress, count);
                     for (uint k = 0; k < count; k++)
                     {
                         report[65 - count + k] = data[offset + k];
                     }
-                    ok = Exchange(writeHandle, null, report);
+                    ok = HidExchange(writeHandle, null, report);
                     byteTrattati += count;
                 }
-                ok = ok && (memoryRegions[i].type != 3 || Exchange(writeHandle, null, Report(0x03, 1, 0)));
+                ok = ok && (memoryRegions[i].type != 3 || HidExchange(writeHandle, null, HidReport(0x03, 1, 0)));
             }
-            ok = ok && Exchange(writeHandle, null, Report(0x06, 0, 0));
-            ProgramThreadResults = ok ? ReadRegions(writeHandle, readHandle, true) : 2;
-            CloseHandle(writeHandle);
-            CloseHandle(readHandle);
+            return ok && HidExchange(writeHandle, null, HidReport(0x06, 0, 0)) ? ReadRegions(writeHandle, readHandle, true) : 2;
         }
 
         /// <summary>
@@ -349,26 +334,24 @@ namespace HIDBootLoader
             if (toBootloader == 1)
             {
                 aggiornamentoInCorso = true;
-                label_ImpostazioniStatoAggiornamento.Text = new string(Module1.LanguageStrings[173]);
+                StatoAggiornamento(173);
                 progressBar_Status.Value = 0;
             }
             DisableButtons();
             bootloaderState = 5;
             ResetThreadResults = 0;
-            ResetThread = new Thread(() => ResetThreadStart(toBootloader));
-            ResetThread.Start();
+            ResetThread = new Thread(ResetThreadStart);
+            ResetThread.Start(toBootloader == 1 ? 0x09 : 0x08);
         }
 
-        private unsafe void ResetThreadStart(int toBootloader)
+        private unsafe void ResetThreadStart(object command)
         {
-            void* writeHandle = OpenDevice(0x40000000u);
-            ResetThreadResults = Exchange(writeHandle, null, Report((byte)(toBootloader == 1 ? 0x09 : 0x08), 0, 0)) ? 1 : 2;
-            CloseHandle(writeHandle);
+            ResetThreadResults = RunOnHidDevice((writeHandle, readHandle) => HidExchange(writeHandle, null, HidReport((byte)(int)command, 0, 0)) ? 1 : 2);
         }
 
         /// <summary>
-        /// Loads an Intel HEX file (records 00 data, 01 end, 04 upper address) into the regions;
-        /// 0xFF where the file has nothing. Lines that are no record are skipped.
+        /// Loads an Intel HEX file (records 00 data, 01 end, 04 upper address; other lines are
+        /// skipped) into the regions, 0xFF where the file has nothing.
         /// </summary>
         private unsafe void loadHexFile(string path)
         {
@@ -382,11 +365,7 @@ namespace HIDBootLoader
             uint upper = 0;
             foreach (string line in File.ReadAllLines(path))
             {
-                if (!line.StartsWith(":"))
-                {
-                    continue;
-                }
-                uint type = StringToHex(line.Substring(7, 2));
+                uint type = line.StartsWith(":") ? StringToHex(line.Substring(7, 2)) : 2;
                 if (type == 1)
                 {
                     break;
@@ -397,7 +376,7 @@ namespace HIDBootLoader
                 }
                 for (uint k = 0; type == 0 && k < StringToHex(line.Substring(1, 2)); k++)
                 {
-                    // Byte addresses in the file; each region starts at base * bytesPerAddress.
+                    // The file holds byte addresses; a region starts at its base * bytesPerAddress.
                     uint address = upper + StringToHex(line.Substring(3, 4)) + k;
                     for (byte i = 0; i < memoryRegionsDetected; i++)
                     {
@@ -411,7 +390,7 @@ namespace HIDBootLoader
             }
         }
 
-        private void Log(string line)
+        private void LogLevelConverter(string line)
         {
             tmr_ThreadStatus.Enabled = false;
             listBox1.Items.Add(line);
@@ -419,13 +398,18 @@ namespace HIDBootLoader
             tmr_ThreadStatus.Enabled = true;
         }
 
+        private void StatoAggiornamento(int row)
+        {
+            label_ImpostazioniStatoAggiornamento.Text = new string(Module1.LanguageStrings[row]);
+        }
+
         /// <summary>
         /// Handles once the end of the worker of bootloaderState (0 query, 1 program, 2 erase,
-        /// 3 verify, 4 read, 5 reset) and drives the upgrade: application query, CheckFWUpgrade,
+        /// 3 verify, 4 read, 5 reset), and drives the upgrade: application query, CheckFWUpgrade,
         /// restart into the bootloader, its query, program/verify of pathFWUpgrade, reset, and the
-        /// application query of the new version.
+        /// new version from the application.
         /// </summary>
-        private unsafe void tmr_ThreadStatus_Tick(object sender, EventArgs e)
+        private void tmr_ThreadStatus_Tick(object sender, EventArgs e)
         {
             if (bootloaderState < 0)
             {
@@ -434,79 +418,56 @@ namespace HIDBootLoader
             Thread worker = new Thread[] { QueryThread, ProgramThread, EraseThread, VerifyThread, ReadThread, ResetThread }[bootloaderState];
             if (bootloaderState == 1 && byteTotali != 0)
             {
-                progressBar_Status.Value = (int)(100 * byteTrattati / byteTotali);
+                progressBar_Status.Value = (int)Math.Min(100, 100 * byteTrattati / byteTotali);
             }
             if (worker == null || worker.IsAlive || worker == workerGestito)
             {
                 return;
             }
             workerGestito = worker;
-            string verifyError = "Verify failed at address 0x" + HexToString(verifyErrorAddress, 4);
-            switch (bootloaderState)
+            int result = new int[] { QueryThreadResults, ProgramThreadResults, EraseThreadResults, VerifyThreadResults, ReadThreadResults, ResetThreadResults }[bootloaderState];
+            string name = new string[] { "Device query", "Program/Verify", "Erase", "Verify", "Read", "Reset" }[bootloaderState];
+            bool application = bootloaderState == 0 && TypeOfDeviceAttached == 2;
+            EnableButtons();
+            if (application)
             {
-                case 0:
-                    if (TypeOfDeviceAttached == 2)
-                    {
-                        Log(QueryThreadResults == 1 ? "Versione firmware level converter: " + strFWVer : "Lettura versione firmware non riuscita");
-                        if (aggiornamentoInCorso && QueryThreadResults == 1)
-                        {
-                            aggiornamentoInCorso = false;
-                            label_ImpostazioniStatoAggiornamento.Text = new string(Module1.LanguageStrings[174]);
-                            progressBar_Status.Value = 100;
-                        }
-                        EnableButtons();
-                        CheckFWUpgrade();
-                        break;
-                    }
-                    Log(QueryThreadResults == 1 ? "Device query complete" : "Device query failed");
-                    EnableButtons();
-                    if (QueryThreadResults == 1 && Module1.FWUpgradeAccepted == 1)
-                    {
-                        aggiornamentoInCorso = true;
-                        label_ImpostazioniStatoAggiornamento.Text = new string(Module1.LanguageStrings[173]);
-                        Log("Loading " + pathFWUpgrade);
-                        loadHexFile(pathFWUpgrade);
-                        ProgramVerify();
-                    }
-                    break;
-                case 1:
-                    Log(ProgramThreadResults == 1 ? "Program/Verify complete" : ProgramThreadResults == 3 ? verifyError : "Program failed");
-                    EnableButtons();
-                    if (aggiornamentoInCorso && ProgramThreadResults == 1)
-                    {
-                        ResetLevelConverter(0);
-                    }
-                    else if (aggiornamentoInCorso)
-                    {
-                        aggiornamentoInCorso = false;
-                        label_ImpostazioniStatoAggiornamento.Text = new string(Module1.LanguageStrings[175]);
-                    }
-                    break;
-                case 2:
-                    Log(EraseThreadResults == 1 ? "Erase complete" : "Erase failed");
-                    EnableButtons();
-                    break;
-                case 3:
-                    Log(VerifyThreadResults == 1 ? "Verify complete" : VerifyThreadResults == 3 ? verifyError : "Verify failed");
-                    EnableButtons();
-                    break;
-                case 4:
-                    Log(ReadThreadResults == 1 ? "Read complete" : "Read failed");
-                    EnableButtons();
-                    if (ReadThreadResults == 1)
-                    {
-                        dumpMemoryRegions();
-                    }
-                    break;
-                case 5:
-                    Log(ResetThreadResults == 1 ? "Reset complete" : "Reset failed");
-                    EnableButtons();
-                    if (aggiornamentoInCorso && ResetThreadResults != 1)
-                    {
-                        aggiornamentoInCorso = false;
-                        label_ImpostazioniStatoAggiornamento.Text = new string(Module1.LanguageStrings[175]);
-                    }
-                    break;
+                LogLevelConverter(result == 1 ? "Versione firmware level converter: " + strFWVer : "Lettura versione firmware non riuscita");
+            }
+            else
+            {
+                LogLevelConverter(result == 1 ? name + " complete" : result == 3 ? "Verify failed at address 0x" + HexToString(verifyErrorAddress, 4) : name + " failed");
+            }
+
+            if (result != 1 && aggiornamentoInCorso)
+            {
+                aggiornamentoInCorso = false;
+                StatoAggiornamento(175);
+            }
+            else if (result == 1 && application)
+            {
+                if (aggiornamentoInCorso)
+                {
+                    aggiornamentoInCorso = false;
+                    StatoAggiornamento(174);
+                    progressBar_Status.Value = 100;
+                }
+                CheckFWUpgrade();
+            }
+            else if (result == 1 && bootloaderState == 0 && Module1.FWUpgradeAccepted == 1)
+            {
+                aggiornamentoInCorso = true;
+                StatoAggiornamento(173);
+                LogLevelConverter("Loading " + pathFWUpgrade);
+                loadHexFile(pathFWUpgrade);
+                ProgramVerify();
+            }
+            else if (result == 1 && bootloaderState == 1 && aggiornamentoInCorso)
+            {
+                ResetLevelConverter(0);
+            }
+            else if (result == 1 && bootloaderState == 4)
+            {
+                dumpMemoryRegions();
             }
         }
     }
