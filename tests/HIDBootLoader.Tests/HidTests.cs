@@ -64,7 +64,7 @@ namespace HIDBootLoader.Tests
         }
 
         /// <summary>The address held in a pointer field (reflection boxes pointers opaquely).</summary>
-        private static IntPtr Pointer(Form1 form, string field)
+        private static IntPtr PointerValue(Form1 form, string field)
         {
             DynamicMethod read = new DynamicMethod("read", typeof(IntPtr), new[] { typeof(Form1) }, typeof(Form1), true);
             ILGenerator il = read.GetILGenerator();
@@ -167,12 +167,12 @@ namespace HIDBootLoader.Tests
             Environment.SetEnvironmentVariable("HIDSTUB_MODE", "boot");
             DeviceChange(form, 0x8000);
             WaitFor(form, "Device query complete");
-            Assert.NotEqual(IntPtr.Zero, Pointer(form, "pData0"));
+            Assert.NotEqual(IntPtr.Zero, PointerValue(form, "pData0"));
 
             Environment.SetEnvironmentVariable("HIDSTUB_MODE", "none");
             DeviceChange(form, 0x8004);
             WaitFor(form, "Could not find device");
-            Assert.Equal(IntPtr.Zero, Pointer(form, "pData0"));
+            Assert.Equal(IntPtr.Zero, PointerValue(form, "pData0"));
             Assert.Equal(Row(170), FormHost.Get<Label>(form, "label_StatusLCConnect").Text);
         }
     }
