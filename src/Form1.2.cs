@@ -713,8 +713,8 @@ namespace HIDBootLoader
 			}
 		}
 		/// <summary>
-		/// Rebuilds the grid from SDevices and then sorts it ascending on the first column, the
-		/// device id.
+		/// Rebuilds the grid from SDevices, in its order (by serial number), which the row
+		/// handlers rely on.
 		/// </summary>
 		private unsafe void FilldgContatorImpianto()
 		{
@@ -733,7 +733,6 @@ namespace HIDBootLoader
 				};
 				this.dgvListaContatoriImpianto.Rows.Add(values);
 			}
-			this.dgvListaContatoriImpianto.Sort(this.dgvListaContatoriImpianto.Columns[0], ListSortDirection.Ascending);
 		}
 		private void linkLabel_ContactUs_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
