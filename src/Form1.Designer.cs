@@ -480,6 +480,14 @@ namespace HIDBootLoader
             pictureBox_WMBusRicercaContatoriLocale = Add(new PictureBox(), local, "", 700, 400, 128, 128);
             pictureBox_WMBusRicercaContatoriLocale.SizeMode = PictureBoxSizeMode.Zoom;
             dgvListaContatoriRepeater.CellClick += dgvListaContatoriRepeater_CellClick;
+            // Their row handlers take a row's meter by position in SDevices/DDevices: no re-sorting.
+            foreach (DataGridView grid in new[] { dgvListaContatoriImpianto, dgvListaContatoriRepeater })
+            {
+                foreach (DataGridViewColumn column in grid.Columns)
+                {
+                    column.SortMode = DataGridViewColumnSortMode.NotSortable;
+                }
+            }
             button_WMBusRicercaContatoriLocaleLeggiDevList.Click += button_WMBusRicercaContatoriLocaleLeggiDevList_Click;
             button_WMBusRicercaContatoriLocaleInviaRPT.Click += button_WMBusRicercaContatoriInviaRPT_Click;
             btnWMBusCopiaSuImpianto.Click += btnWMBusCopiaSuImpianto_Click;

@@ -14,7 +14,7 @@ namespace HIDBootLoader.Tests
         [DllImport("libc")]
         private static extern int symlink(string target, string link);
 
-        // A form on its own database, plant 1 selected, a WMBus device attached, the plant's top menu showing.
+        // A form on its own database, plant 1 selected, the plant's top menu showing.
         private static Form1 Start()
         {
             // libgdiplus opens image files itself and knows no MONO_IOMAP: it needs the literal
@@ -23,7 +23,6 @@ namespace HIDBootLoader.Tests
             Form1.DatabaseFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
             FormHost.Set(typeof(Form1).Assembly.GetType("HIDBootLoader.Module1"), "SelectedImpiantoId", 1);
             Form1 form = FormHost.Start();
-            FormHost.Call(form, "UIDeviceAttached", 4);
             FormHost.Get<Panel>(form, "panel_MenuTopImpianto").Visible = true;
             FormHost.Click(form, "button_MenuTopImpiantoWMBus");
             return form;
