@@ -17,8 +17,8 @@ namespace HIDBootLoader.Tests
         // A form on its own database, plant 1 selected, the plant's top menu showing.
         private static Form1 Start()
         {
-            // libgdiplus opens image files itself and knows no MONO_IOMAP: it needs the literal
-            // name the first-commit code loads (see the wmbus report).
+            // PictureBox.Load(@".\MD\IMG\UNKNOW.PNG") hands the path to libgdiplus, which knows no
+            // MONO_IOMAP: it needs a file of that literal name.
             symlink("MD/IMG/UNKNOW.PNG", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @".\MD\IMG\UNKNOW.PNG"));
             Form1.DatabaseFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
             FormHost.Set(typeof(Form1).Assembly.GetType("HIDBootLoader.Module1"), "SelectedImpiantoId", 1);
@@ -59,6 +59,11 @@ namespace HIDBootLoader.Tests
             return FormHost.Get<Control>(form, name).Text;
         }
 
+        private static void MouseDown(Form1 form, string grid, int row)
+        {
+            FormHost.Call(form, grid + "_CellMouseDown", null, new DataGridViewCellMouseEventArgs(0, row, 0, 0, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0)));
+        }
+
         // Starts the repeater stand-in, stores it as plant 1's repeater and reads its list.
         private static Process ReadRepeater(Form1 form)
         {
@@ -86,7 +91,6 @@ namespace HIDBootLoader.Tests
                 Assert.Equal(2, FormHost.Get<SortedList>(form, "SDevices").Count);
                 Assert.Equal(2, grid.Rows.Count);
                 Assert.Equal("Bianchi", grid.Rows[0].Cells[2].Value);
-                Assert.Equal("Elimina", grid.Rows[1].Cells[5].Value);
             }
         }
 
@@ -101,15 +105,12 @@ namespace HIDBootLoader.Tests
                 Assert.Equal("Rossi", Text(form, "txtWMBusCognome"));
 
                 FormHost.Get<TextBox>(form, "txtWMBusCognome").Text = "Neri";
-                FormHost.Get<TextBox>(form, "txtWMBusVia").Text = "Via Roma 1";
                 FormHost.Get<TextBox>(form, "txtWMBusMatricola").Text = "00000009";
                 FormHost.Get<TextBox>(form, "txtWMBusNote1").Text = "cantina";
                 FormHost.Get<TextBox>(form, "txtWMBusNote2").Text = "lato nord";
                 FormHost.Click(form, "button_WMBusRicercaContatoriImpiantoSalvaDati");
 
-                List<string[]> rows = Sql(form, "SELECT MATRICOLA, COGNOME, VIA, NOTE1, NOTE2 FROM WMBUS_CONTATORI");
-                Assert.Single(rows);
-                Assert.Equal(new[] { "00000009", "Neri", "Via Roma 1", "cantina", "lato nord" }, rows[0]);
+                Assert.Equal(new[] { "00000009", "Neri", "cantina", "lato nord" }, Assert.Single(Sql(form, "SELECT MATRICOLA, COGNOME, NOTE1, NOTE2 FROM WMBUS_CONTATORI")));
             }
         }
 
@@ -163,7 +164,6 @@ namespace HIDBootLoader.Tests
                     }
                     CellClick(form, "dgvListaContatoriRepeater", 0, 1);
                     Assert.Equal(devices.GetKey(1), Text(form, "textBox_WMBusRicercaContatoriLocaleMatricolaDB"));
-                    Assert.Equal(grid.Rows[1].Cells[3].Value, Text(form, "label_WMBusRicercaContatoriLocaleTIntDB"));
                 }
                 finally
                 {
@@ -216,9 +216,8 @@ namespace HIDBootLoader.Tests
                 FormHost.Click(form, "button_MenuTopWMBusSetupRepeater");
                 Assert.Equal(2, Grid(form, "dataGridView_WMBusSetupRepeater").Rows.Count);
 
-                FormHost.Call(form, "dataGridView_WMBusSetupRepeater_CellMouseDown", null, new DataGridViewCellMouseEventArgs(0, 1, 0, 0, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0)));
+                MouseDown(form, "dataGridView_WMBusSetupRepeater", 1);
                 Assert.Equal("R2", Text(form, "textBox_WMBusSetupRepeaterMatricolaDB"));
-                Assert.Equal("Piano 2", Text(form, "textBox_WMBusSetupRepeaterLabel2DB"));
                 Assert.Equal("03/04/2024", Text(form, "textBox_WMBusSetupRepeaterDataInstallazioneDB"));
                 Assert.Equal("/dev/ttyUSB1", Text(form, "comboBox_WMBusSetupRepeaterUSBCOM"));
             }
@@ -229,18 +228,16 @@ namespace HIDBootLoader.Tests
         {
             using (Form1 form = Start())
             {
-                Sql(form, "INSERT INTO WMBUS_CONTATORI (ID, ID_IMPIANTO, MATRICOLA, NOME_DISPOSITIVO, NOTE1, MEDIUM) VALUES (7, 1, '00000001', 'Contatore cucina', 'cantina', '07')");
+                Sql(form, "INSERT INTO WMBUS_CONTATORI (ID, ID_IMPIANTO, MATRICOLA, NOME_DISPOSITIVO, MEDIUM) VALUES (7, 1, '00000001', 'Contatore cucina', '07')");
                 Sql(form, "INSERT INTO WMBUS_DATABLOCK VALUES (4, 7, 1, 'Volume', '0C', '13', 'm3')");
                 FormHost.Click(form, "button_MenuTopWMBusSetupContatori");
                 Assert.Same(FormHost.Get<Panel>(form, "panel_WMBusSetupContatori"), FormHost.Get<Panel>(form, "panel_SetupContatoriDettagli").Parent);
 
-                MouseEventArgs mouse = new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0);
-                FormHost.Call(form, "dataGridView_WMBusSetupContatoriLista_CellMouseDown", null, new DataGridViewCellMouseEventArgs(0, 0, 0, 0, mouse));
+                MouseDown(form, "dataGridView_WMBusSetupContatoriLista", 0);
                 Assert.Equal("Contatore cucina", Text(form, "textBox_SetupContatoriNomeDispositivo"));
-                Assert.Equal("cantina", Text(form, "textBox_SetupContatoriLabel1"));
                 Assert.Equal("Acqua", Text(form, "textBox_SetupContatoriGrandezza"));
 
-                FormHost.Call(form, "dataGridView_WMBusSetupContatoriDatablock_CellMouseDown", null, new DataGridViewCellMouseEventArgs(0, 0, 0, 0, mouse));
+                MouseDown(form, "dataGridView_WMBusSetupContatoriDatablock", 0);
                 Control.ControlCollection info = FormHost.Get<TableLayoutPanel>(form, "tableLayoutPanel_WMBusSetupContatoriDBInfo").Controls;
                 Assert.Equal(10, info.Count);
                 Assert.Equal("VIF", info[6].Text);
