@@ -3,6 +3,7 @@ using Microsoft.VisualBasic.CompilerServices;
 using System;
 using System.ComponentModel;
 using System.Data.OleDb;
+using System.IO;
 using System.IO.Ports;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
@@ -127,7 +128,7 @@ namespace HIDBootLoader
             textBox_WMBusRicercaContatoriLocaleLabel2DB.Text = "";
             textBox_WMBusRicercaContatoriLocaleMatricolaDB.Text = "";
             // The image path is relative to the working directory, not to the executable's folder.
-            pictureBox_WMBusRicercaContatoriLocale.Load(@".\MD\IMG\UNKNOW.PNG");
+            pictureBox_WMBusRicercaContatoriLocale.Load(Path.Combine(".", "MD", "IMG", "UNKNOW.PNG"));
             button_WMBusRicercaContatoriLocaleStop.Enabled = false;
         }
 
@@ -330,7 +331,7 @@ namespace HIDBootLoader
             label_SetupContatoriCostruttore.Text = "-";
             label_SetupContatoriModello.Text = "-";
             pictureBox_WMBusSetupContatori.Visible = true;
-            pictureBox_WMBusSetupContatori.Load(@".\MD\IMG\UNKNOW.PNG");
+            pictureBox_WMBusSetupContatori.Load(Path.Combine(".", "MD", "IMG", "UNKNOW.PNG"));
         }
 
         private void WMBusSetupContatore_DataBlockClear()

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Xunit;
 
@@ -11,15 +10,9 @@ namespace HIDBootLoader.Tests
 {
     public class WMBusTests
     {
-        [DllImport("libc")]
-        private static extern int symlink(string target, string link);
-
         // A form on its own database, plant 1 selected, the plant's top menu showing.
         private static Form1 Start()
         {
-            // PictureBox.Load(@".\MD\IMG\UNKNOW.PNG") hands the path to libgdiplus, which knows no
-            // MONO_IOMAP: it needs a file of that literal name.
-            symlink("MD/IMG/UNKNOW.PNG", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @".\MD\IMG\UNKNOW.PNG"));
             Form1.DatabaseFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
             FormHost.Set(typeof(Form1).Assembly.GetType("HIDBootLoader.Module1"), "SelectedImpiantoId", 1);
             Form1 form = FormHost.Start();
