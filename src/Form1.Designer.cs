@@ -414,7 +414,7 @@ namespace HIDBootLoader
             dataGridView_WMBusSetupContatoriDatablock.CellMouseEnter += dataGridView_WMBusSetupContatoriDatablock_CellMouseEnter;
             dataGridView_WMBusSetupContatoriDatablock.CellMouseLeave += dataGridView_WMBusSetupContatoriDatablock_CellMouseLeave;
             textBox_WMBusSetupContatoriDataInstallazione.MouseClick += textBox_WMBusSetupContatoriDataInstallazione_MouseClick;
-            monthCalendar_WMBusSetupContatori.DateSelected += monthCalendar_WMBusSetupContatori_DateChanged;
+            monthCalendar_WMBusSetupContatori.DateChanged += monthCalendar_WMBusSetupContatori_DateChanged;
             monthCalendar_WMBusSetupContatori.MouseLeave += monthCalendar_WMBusSetupContatori_MouseLeave;
             panel_WMBusRicercaContatori = AddPanel(panelContent);
             tabControl_WMBusRicercaContatori = Add(new TabControl(), panel_WMBusRicercaContatori, "", 0, 0, 100, 100);
