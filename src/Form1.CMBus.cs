@@ -59,13 +59,21 @@ namespace HIDBootLoader
         /// </summary>
         private void ViewDataBlockDetails(int id, int row)
         {
-            string[] blocco = QuerySQL("SELECT NUMERO, DESCRIZIONE, DIF, VIF, UNITA FROM CMBUS_DATABLOCK WHERE ID = ?", id)[0];
+            ViewDataBlockInfo(tableLayoutPanel_SetupContatoriDBInfo, QuerySQL("SELECT NUMERO, DESCRIZIONE, DIF, VIF, UNITA FROM CMBUS_DATABLOCK WHERE ID = ?", id)[0]);
+        }
+
+        /// <summary>
+        /// A data block's number, description, DIF, VIF and unit as (caption, value) label pairs;
+        /// the WMBus meter setup shows its blocks the same way.
+        /// </summary>
+        private void ViewDataBlockInfo(TableLayoutPanel table, string[] blocco)
+        {
             int[] righe = { 54, 37, 97, 98, 39 };
-            tableLayoutPanel_SetupContatoriDBInfo.Controls.Clear();
+            table.Controls.Clear();
             for (int i = 0; i < blocco.Length; i++)
             {
-                tableLayoutPanel_SetupContatoriDBInfo.Controls.Add(new Label { Text = new string(Module1.LanguageStrings[righe[i]]), AutoSize = true });
-                tableLayoutPanel_SetupContatoriDBInfo.Controls.Add(new Label { Text = blocco[i], AutoSize = true });
+                table.Controls.Add(new Label { Text = new string(Module1.LanguageStrings[righe[i]]), AutoSize = true });
+                table.Controls.Add(new Label { Text = blocco[i], AutoSize = true });
             }
         }
 

@@ -73,16 +73,7 @@ namespace HIDBootLoader
         /// <summary>The data block's fields as caption/value label pairs.</summary>
         private void WMBusSetupContatore_DataBlockFill(int id, int row)
         {
-            int[] captions = { 54, 37, 120, 121, 39 };
-            tableLayoutPanel_WMBusSetupContatoriDBInfo.Controls.Clear();
-            foreach (string[] block in QuerySQL("SELECT NUMERO, DESCRIZIONE, DIF, VIF, UNITA FROM WMBUS_DATABLOCK WHERE ID = ?", id))
-            {
-                for (int i = 0; i < block.Length; i++)
-                {
-                    tableLayoutPanel_WMBusSetupContatoriDBInfo.Controls.Add(new Label { Text = new string(Module1.LanguageStrings[captions[i]]), AutoSize = true });
-                    tableLayoutPanel_WMBusSetupContatoriDBInfo.Controls.Add(new Label { Text = block[i], AutoSize = true });
-                }
-            }
+            ViewDataBlockInfo(tableLayoutPanel_WMBusSetupContatoriDBInfo, QuerySQL("SELECT NUMERO, DESCRIZIONE, DIF, VIF, UNITA FROM WMBUS_DATABLOCK WHERE ID = ?", id)[0]);
         }
 
         /// <summary>
