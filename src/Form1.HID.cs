@@ -242,7 +242,7 @@ namespace HIDBootLoader
         /// <summary>
         /// Reads the device's regions into them or (compare) against them, the config region only
         /// when it is programmed. Returns 1, 2 when an exchange fails, 3 at the first mismatch, whose
-        /// address goes to verifyErrorAddress.
+        /// address goes to verifyErrorAddress. While enablePrint is set, the first reply is logged.
         /// </summary>
         private unsafe int ReadRegions(void* writeHandle, void* readHandle, bool compare)
         {
@@ -261,6 +261,18 @@ namespace HIDBootLoader
                     if (!HidExchange(writeHandle, readHandle, report))
                     {
                         return 2;
+                    }
+                    if (enablePrint == true)
+                    {
+                        // On the form's thread: under Mono a timer re-enabled by a worker no longer ticks.
+                        Invoke((MethodInvoker)delegate
+                        {
+                            fixed (byte* reply = report)
+                            {
+                                printBuffer(reply, 65);
+                            }
+                        });
+                        enablePrint = false;
                     }
                     for (uint k = 0; k < count; k++)
                     {

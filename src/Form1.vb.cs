@@ -586,16 +586,16 @@ namespace HIDBootLoader
                 if (e.RowIndex < dgvListaContatoriImpianto.Rows.Count)
                 {
                     device = (TWirelessDevice)SDevices.GetByIndex(e.RowIndex);
-                    // The grid row is looked up by the device's key position in SDevices, not by
-                    // e.RowIndex. This relies on the grid rows following the sorted key order of
-                    // SDevices.
-                    int index = SDevices.IndexOfKey(device.getSerialNumber());
+                    // The grid row is looked up by the device's position in SDevices, not by its
+                    // key: a saved serial change leaves the device under its old key. This relies
+                    // on the grid rows following the order of SDevices.
+                    int index = SDevices.IndexOfValue(device);
                     wobj = dgvListaContatoriImpianto.Rows[index];
                     dgvListaContatoriImpianto.Rows.Remove(wobj);
                     // The device is removed from the grid, the in-memory list and storage in that
                     // order. The selection is then cleared, because the removed device must not
                     // stay editable.
-                    SDevices.Remove(device.getSerialNumber());
+                    SDevices.RemoveAt(index);
                     DeleteWMBusMeter(device);
                     SelectedWirelessDeviceS = null;
                     VisualizzaControlliWMBusImpianto();
