@@ -34,7 +34,7 @@ namespace HIDBootLoader
         private static extern IntPtr sqlite3_errmsg(IntPtr db);
 
         // The database file; the schema beside the program builds it when it is missing.
-        public static string DatabaseFile = Path.Combine("db", "impianti.db");
+        private static string DatabaseFile = Path.Combine("db", "impianti.db");
         private IntPtr database;
 
         private unsafe void OpenDatabase()

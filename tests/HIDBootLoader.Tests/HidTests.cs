@@ -17,15 +17,14 @@ namespace HIDBootLoader.Tests
     /// </summary>
     public class HidTests : IDisposable
     {
-        private static readonly Type module1 = typeof(Form1).Assembly.GetType("HIDBootLoader.Module1");
         private Form1 form;
         private readonly string flash = Path.Combine(Path.GetTempPath(), "lcflash-" + Guid.NewGuid().ToString("N") + ".bin");
 
         public HidTests()
         {
             Environment.SetEnvironmentVariable("HIDSTUB_FLASH", flash);
-            FormHost.Set(module1, "FWUpgradeAccepted", 0);
-            FormHost.Set(module1, "flagLogin", 1);
+            FormHost.Set(FormHost.Module1, "FWUpgradeAccepted", 0);
+            FormHost.Set(FormHost.Module1, "flagLogin", 1);
         }
 
         public void Dispose()
@@ -40,11 +39,6 @@ namespace HIDBootLoader.Tests
         private static string[] Log(Form1 form)
         {
             return FormHost.Get<ListBox>(form, "listBox1").Items.Cast<object>().Select(item => item.ToString()).ToArray();
-        }
-
-        private static string Row(int row)
-        {
-            return new string(((char[][])FormHost.Get<object>(module1, "LanguageStrings"))[row]);
         }
 
         private static void WaitFor(Form1 form, string line, int times = 1)
@@ -89,21 +83,21 @@ namespace HIDBootLoader.Tests
         [Fact]
         public void ApplicationFoundAtStartVersion12IsUpgradedTo13()
         {
-            FormHost.Set(module1, "FWUpgradeAccepted", 1);
+            FormHost.Set(FormHost.Module1, "FWUpgradeAccepted", 1);
             Start("app");
             WaitFor(form, "Versione firmware level converter: 1.2");
-            Assert.Equal(Row(171), FormHost.Get<Label>(form, "label_StatusLCConnect").Text);
+            Assert.Equal(FormHost.Row(171), FormHost.Get<Label>(form, "label_StatusLCConnect").Text);
             // CheckFWUpgrade asks nothing and restarts the LC into its bootloader.
             WaitFor(form, "Reset complete");
-            Assert.Equal(Row(173), FormHost.Get<Label>(form, "label_ImpostazioniStatoAggiornamento").Text);
+            Assert.Equal(FormHost.Row(173), FormHost.Get<Label>(form, "label_ImpostazioniStatoAggiornamento").Text);
 
             DeviceChange(form, 0x8000);
             WaitFor(form, "Program/Verify complete");
             WaitFor(form, "Reset complete");
             DeviceChange(form, 0x8000);
             WaitFor(form, "Versione firmware level converter: 1.3");
-            Assert.Equal(3, FormHost.Get<int>(module1, "FWVersionMinor"));
-            Assert.Equal(Row(174), FormHost.Get<Label>(form, "label_ImpostazioniStatoAggiornamento").Text);
+            Assert.Equal(3, FormHost.Get<int>(FormHost.Module1, "FWVersionMinor"));
+            Assert.Equal(FormHost.Row(174), FormHost.Get<Label>(form, "label_ImpostazioniStatoAggiornamento").Text);
             Assert.Equal(100, FormHost.Get<ProgressBar>(form, "progressBar_Status").Value);
         }
 
@@ -125,6 +119,10 @@ namespace HIDBootLoader.Tests
             WaitFor(form, "****** MEMORY REGION 01 ******");
             Assert.Contains(Log(form), l => l.StartsWith("000001F0: 01 02 FF "));
             Assert.Contains(Log(form), l => l.StartsWith("00300000: FF "));
+            // The first reply (report id, command 0x07, address 0, 0x38 bytes) is logged once, before the dump.
+            string[] log = Log(form);
+            Assert.InRange(Array.FindIndex(log, l => l.StartsWith("  00 07 00 00 00 00 38 00 00 FF ")), 0, Array.FindIndex(log, l => l.StartsWith("****** MEMORY REGION 00")));
+            Assert.Single(log, l => l.StartsWith("  00 07 "));
         }
 
         [Fact]
@@ -160,10 +158,10 @@ namespace HIDBootLoader.Tests
         public void RemovalTearsDownAndFreesTheRegions()
         {
             // flagLogin 0: the application's version 1.2 asks for no upgrade here.
-            FormHost.Set(module1, "flagLogin", 0);
+            FormHost.Set(FormHost.Module1, "flagLogin", 0);
             Start("app");
             WaitFor(form, "Versione firmware level converter: 1.2");
-            Assert.Equal(Row(171), FormHost.Get<Label>(form, "label_StatusLCConnect").Text);
+            Assert.Equal(FormHost.Row(171), FormHost.Get<Label>(form, "label_StatusLCConnect").Text);
             Environment.SetEnvironmentVariable("HIDSTUB_MODE", "boot");
             DeviceChange(form, 0x8000);
             WaitFor(form, "Device query complete");
@@ -173,7 +171,7 @@ namespace HIDBootLoader.Tests
             DeviceChange(form, 0x8004);
             WaitFor(form, "Could not find device");
             Assert.Equal(IntPtr.Zero, PointerValue(form, "pData0"));
-            Assert.Equal(Row(170), FormHost.Get<Label>(form, "label_StatusLCConnect").Text);
+            Assert.Equal(FormHost.Row(170), FormHost.Get<Label>(form, "label_StatusLCConnect").Text);
         }
     }
 }

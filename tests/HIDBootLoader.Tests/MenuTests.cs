@@ -29,7 +29,7 @@ namespace HIDBootLoader.Tests
 
                 FormHost.Click(form, "button_MenuPrincipaleLeftEsci");
                 Assert.True(form.IsDisposed);
-                FormHost.Set(typeof(Form1).Assembly.GetType("HIDBootLoader.Module1"), "ExitRequested", 0);
+                FormHost.Set(FormHost.Module1, "ExitRequested", 0);
             }
         }
 
@@ -39,20 +39,19 @@ namespace HIDBootLoader.Tests
             using (Form1 form = FormHost.Start())
             {
                 DateTime day = new DateTime(2024, 3, 15);
-                MouseEventArgs click = new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0);
                 string[][] fields = {
-                    new[] { "tbDataInstallazione", "monthCalendarInstallazione", "tbDataInstallazione_Click", "monthCalendarInstallazione_DateSelected_1" },
-                    new[] { "textBox_SetupContatoriDataInstallazione", "monthCalendar_SetupContatori", "textBox_SetupContatoriDataInstallazione_MouseClick", "monthCalendar_SetupContatori_DateSelected" },
-                    new[] { "textBox_WMBusSetupRepeaterDataInstallazioneDB", "monthCalendar_WMBusSetupRepeater", "textBox_WMBusSetupRepeaterDataInstallazioneDB_MouseClick", "monthCalendar_WMBusSetupRepeater_DateSelected" },
-                    new[] { "textBox_WMBusSetupContatoriDataInstallazione", "monthCalendar_WMBusSetupContatori", "textBox_WMBusSetupContatoriDataInstallazione_MouseClick", "monthCalendar_WMBusSetupContatori_DateChanged" } };
+                    new[] { "tbDataInstallazione", "monthCalendarInstallazione", "OnClick", "OnDateSelected" },
+                    new[] { "textBox_SetupContatoriDataInstallazione", "monthCalendar_SetupContatori", "OnMouseClick", "OnDateSelected" },
+                    new[] { "textBox_WMBusSetupRepeaterDataInstallazioneDB", "monthCalendar_WMBusSetupRepeater", "OnMouseClick", "OnDateSelected" },
+                    new[] { "textBox_WMBusSetupContatoriDataInstallazione", "monthCalendar_WMBusSetupContatori", "OnMouseClick", "OnDateChanged" } };
                 foreach (string[] field in fields)
                 {
                     TextBox box = FormHost.Get<TextBox>(form, field[0]);
                     MonthCalendar calendar = FormHost.Get<MonthCalendar>(form, field[1]);
-                    FormHost.Call(form, field[2], box, field[2].EndsWith("_Click") ? EventArgs.Empty : click);
+                    FormHost.Raise(box, field[2], field[2] == "OnClick" ? EventArgs.Empty : new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
                     Assert.False(box.Enabled && !box.ReadOnly);
                     calendar.SetDate(day);
-                    FormHost.Call(form, field[3], calendar, new DateRangeEventArgs(day, day));
+                    FormHost.Raise(calendar, field[3], new DateRangeEventArgs(day, day));
                     Assert.Equal(day.ToShortDateString(), box.Text);
                     Assert.True(box.Enabled && !box.ReadOnly);
                 }

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -44,7 +43,7 @@ namespace HIDBootLoader.Tests
             {
                 if (mode != null)
                 {
-                    meter = Process.Start(new ProcessStartInfo("python3", "\"" + MeterScript() + "\" --mode " + mode)
+                    meter = Process.Start(new ProcessStartInfo("python3", "\"" + FormHost.Stub("mbus_meter.py") + "\" --mode " + mode)
                     {
                         UseShellExecute = false,
                         RedirectStandardOutput = true
@@ -70,16 +69,6 @@ namespace HIDBootLoader.Tests
                     meter.Dispose();
                 }
             }
-        }
-
-        private static string MeterScript()
-        {
-            DirectoryInfo folder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(folder.FullName, "stubs", "mbus_meter.py")))
-            {
-                folder = folder.Parent;
-            }
-            return Path.Combine(folder.FullName, "stubs", "mbus_meter.py");
         }
     }
 }

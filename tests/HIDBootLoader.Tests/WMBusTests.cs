@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Windows.Forms;
 using Xunit;
 
@@ -10,15 +8,10 @@ namespace HIDBootLoader.Tests
 {
     public class WMBusTests
     {
-        // A form on its own database, plant 1 selected, the plant's top menu showing.
+        // A form on its own database, plant 1 chosen, its wireless menu showing.
         private static Form1 Start()
         {
-            Form1.DatabaseFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
-            FormHost.Set(typeof(Form1).Assembly.GetType("HIDBootLoader.Module1"), "SelectedImpiantoId", 1);
-            Form1 form = FormHost.Start();
-            FormHost.Get<Panel>(form, "panel_MenuTopImpianto").Visible = true;
-            FormHost.Click(form, "button_MenuTopImpiantoWMBus");
-            return form;
+            return FormHost.StartOnPlant("button_MenuTopImpiantoWMBus");
         }
 
         private static void Tab(Form1 form, string tab)
@@ -27,14 +20,9 @@ namespace HIDBootLoader.Tests
             Application.DoEvents();
         }
 
-        private static List<string[]> Sql(Form1 form, string sql, params object[] values)
-        {
-            return (List<string[]>)FormHost.Call(form, "QuerySQL", sql, values);
-        }
-
         private static void AddMeter(Form1 form, int plant, string serial, string cognome)
         {
-            Sql(form, "INSERT INTO WMBUS_CONTATORI (ID_IMPIANTO, MATRICOLA, COGNOME, NOME, NOTE) VALUES (?, ?, ?, 'Mario', 'scala B')", plant, serial, cognome);
+            FormHost.Sql(form, "INSERT INTO WMBUS_CONTATORI (ID_IMPIANTO, MATRICOLA, COGNOME, NOME, NOTE) VALUES (?, ?, ?, 'Mario', 'scala B')", plant, serial, cognome);
         }
 
         private static DataGridView Grid(Form1 form, string name)
@@ -42,27 +30,17 @@ namespace HIDBootLoader.Tests
             return FormHost.Get<DataGridView>(form, name);
         }
 
-        private static void CellClick(Form1 form, string grid, int column, int row)
-        {
-            FormHost.Call(form, grid + "_CellClick", null, new DataGridViewCellEventArgs(column, row));
-        }
-
         private static string Text(Form1 form, string name)
         {
             return FormHost.Get<Control>(form, name).Text;
         }
 
-        private static void MouseDown(Form1 form, string grid, int row)
-        {
-            FormHost.Call(form, grid + "_CellMouseDown", null, new DataGridViewCellMouseEventArgs(0, row, 0, 0, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0)));
-        }
-
         // Starts the repeater stand-in, stores it as plant 1's repeater and reads its list.
         private static Process ReadRepeater(Form1 form)
         {
-            string script = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/wmbus_repeater.py");
+            string script = FormHost.Stub("wmbus_repeater.py");
             Process repeater = Process.Start(new ProcessStartInfo("python3", "\"" + script + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
-            Sql(form, "INSERT INTO WMBUS_REPEATER (RPT_MATRICOLA, ID_IMPIANTO, RPT_COM) VALUES ('R1', 1, ?)", repeater.StandardOutput.ReadLine());
+            FormHost.Sql(form, "INSERT INTO WMBUS_REPEATER (RPT_MATRICOLA, ID_IMPIANTO, RPT_COM) VALUES ('R1', 1, ?)", repeater.StandardOutput.ReadLine());
             FormHost.Click(form, "button_MenuTopWMBusRicercaContatori");
             Tab(form, "tab_WMBusRicercaContatoriLocale");
             FormHost.Click(form, "button_WMBusRicercaContatoriLocaleLeggiDevList");
@@ -92,9 +70,12 @@ namespace HIDBootLoader.Tests
         {
             using (Form1 form = Start())
             {
-                AddMeter(form, 1, "00000001", "Rossi");
+                // Ids run against the serial order: row 1 must still load the meter it shows.
+                AddMeter(form, 1, "00000002", "Rossi");
+                AddMeter(form, 1, "00000001", "Bianchi");
                 FormHost.Click(form, "button_MenuTopWMBusRicercaContatori");
-                CellClick(form, "dgvListaContatoriImpianto", 0, 0);
+                FormHost.CellClick(form, "dgvListaContatoriImpianto", 0, 1);
+                Assert.Equal("Rossi", Grid(form, "dgvListaContatoriImpianto").Rows[1].Cells[2].Value);
                 Assert.Equal("Rossi", Text(form, "txtWMBusCognome"));
 
                 FormHost.Get<TextBox>(form, "txtWMBusCognome").Text = "Neri";
@@ -103,38 +84,28 @@ namespace HIDBootLoader.Tests
                 FormHost.Get<TextBox>(form, "txtWMBusNote2").Text = "lato nord";
                 FormHost.Click(form, "button_WMBusRicercaContatoriImpiantoSalvaDati");
 
-                Assert.Equal(new[] { "00000009", "Neri", "cantina", "lato nord" }, Assert.Single(Sql(form, "SELECT MATRICOLA, COGNOME, NOTE1, NOTE2 FROM WMBUS_CONTATORI")));
+                Assert.Equal(new[] { "00000009", "Neri", "cantina", "lato nord" }, Assert.Single(FormHost.Sql(form, "SELECT MATRICOLA, COGNOME, NOTE1, NOTE2 FROM WMBUS_CONTATORI WHERE ID = 1")));
             }
         }
 
         [Fact]
-        public void DeletingAMeterRemovesItFromGridListAndDatabase()
+        public void DeletingAMeterAfterASavedSerialChangeRemovesItFromGridListAndDatabase()
         {
             using (Form1 form = Start())
             {
                 AddMeter(form, 1, "00000001", "Rossi");
                 AddMeter(form, 1, "00000002", "Bianchi");
                 FormHost.Click(form, "button_MenuTopWMBusRicercaContatori");
-                CellClick(form, "dgvListaContatoriImpianto", 5, 0);
+                FormHost.CellClick(form, "dgvListaContatoriImpianto", 0, 0);
+                FormHost.Get<TextBox>(form, "txtWMBusMatricola").Text = "00000009";
+                FormHost.Click(form, "button_WMBusRicercaContatoriImpiantoSalvaDati");
+                FormHost.CellClick(form, "dgvListaContatoriImpianto", 5, 0);
 
                 Assert.Equal(1, Grid(form, "dgvListaContatoriImpianto").Rows.Count);
-                Assert.False(FormHost.Get<SortedList>(form, "SDevices").ContainsKey("00000001"));
-                Assert.Equal("00000002", Assert.Single(Sql(form, "SELECT MATRICOLA FROM WMBUS_CONTATORI"))[0]);
-            }
-        }
-
-        // The grid rows must follow SDevices (serial order) even when the ids run the other way.
-        [Fact]
-        public void SelectingAPlantRowLoadsTheMeterThatRowShows()
-        {
-            using (Form1 form = Start())
-            {
-                AddMeter(form, 1, "00000002", "Rossi");
-                AddMeter(form, 1, "00000001", "Bianchi");
-                FormHost.Click(form, "button_MenuTopWMBusRicercaContatori");
-                CellClick(form, "dgvListaContatoriImpianto", 1, 0);
-
-                Assert.Equal(Grid(form, "dgvListaContatoriImpianto").Rows[0].Cells[2].Value, Text(form, "txtWMBusCognome"));
+                Assert.Single(FormHost.Get<SortedList>(form, "SDevices"));
+                Assert.Equal("00000002", Assert.Single(FormHost.Sql(form, "SELECT MATRICOLA FROM WMBUS_CONTATORI"))[0]);
+                FormHost.CellClick(form, "dgvListaContatoriImpianto", 0, 0);
+                Assert.Equal("Bianchi", Text(form, "txtWMBusCognome"));
             }
         }
 
@@ -155,7 +126,7 @@ namespace HIDBootLoader.Tests
                         Assert.Equal(devices.GetKey(i), grid.Rows[i].Cells[0].Value);
                         Assert.Equal("Elimina", grid.Rows[i].Cells[7].Value);
                     }
-                    CellClick(form, "dgvListaContatoriRepeater", 0, 1);
+                    FormHost.CellClick(form, "dgvListaContatoriRepeater", 0, 1);
                     Assert.Equal(devices.GetKey(1), Text(form, "textBox_WMBusRicercaContatoriLocaleMatricolaDB"));
                 }
                 finally
@@ -185,10 +156,10 @@ namespace HIDBootLoader.Tests
                     Tab(form, "tab_WMBusRicercaContatoriImpianto");
                     FormHost.Click(form, "btnSalvaContatoriWMBus");
                     DataGridView grid = Grid(form, "dgvListaContatoriImpianto");
-                    Assert.Equal(devices.Count, Sql(form, "SELECT ID FROM WMBUS_CONTATORI WHERE ID_IMPIANTO = 1").Count);
+                    Assert.Equal(devices.Count, FormHost.Sql(form, "SELECT ID FROM WMBUS_CONTATORI WHERE ID_IMPIANTO = 1").Count);
                     foreach (DataGridViewRow row in grid.Rows)
                     {
-                        Assert.Equal(Sql(form, "SELECT ID FROM WMBUS_CONTATORI WHERE MATRICOLA = ?", row.Cells[1].Value)[0][0], row.Cells[0].Value.ToString());
+                        Assert.Equal(FormHost.Sql(form, "SELECT ID FROM WMBUS_CONTATORI WHERE MATRICOLA = ?", row.Cells[1].Value)[0][0], row.Cells[0].Value.ToString());
                     }
                 }
                 finally
@@ -203,13 +174,13 @@ namespace HIDBootLoader.Tests
         {
             using (Form1 form = Start())
             {
-                Sql(form, "INSERT INTO WMBUS_REPEATER VALUES ('R1', 1, 'Scala A', 'Piano 1', '01/02/2024', '/dev/ttyUSB0')");
-                Sql(form, "INSERT INTO WMBUS_REPEATER VALUES ('R2', 1, 'Scala B', 'Piano 2', '03/04/2024', '/dev/ttyUSB1')");
-                Sql(form, "INSERT INTO WMBUS_REPEATER VALUES ('R3', 2, 'Altro', '', '', '/dev/ttyUSB2')");
+                FormHost.Sql(form, "INSERT INTO WMBUS_REPEATER VALUES ('R1', 1, 'Scala A', 'Piano 1', '01/02/2024', '/dev/ttyUSB0')");
+                FormHost.Sql(form, "INSERT INTO WMBUS_REPEATER VALUES ('R2', 1, 'Scala B', 'Piano 2', '03/04/2024', '/dev/ttyUSB1')");
+                FormHost.Sql(form, "INSERT INTO WMBUS_REPEATER VALUES ('R3', 2, 'Altro', '', '', '/dev/ttyUSB2')");
                 FormHost.Click(form, "button_MenuTopWMBusSetupRepeater");
                 Assert.Equal(2, Grid(form, "dataGridView_WMBusSetupRepeater").Rows.Count);
 
-                MouseDown(form, "dataGridView_WMBusSetupRepeater", 1);
+                FormHost.MouseDown(form, "dataGridView_WMBusSetupRepeater", 1);
                 Assert.Equal("R2", Text(form, "textBox_WMBusSetupRepeaterMatricolaDB"));
                 Assert.Equal("03/04/2024", Text(form, "textBox_WMBusSetupRepeaterDataInstallazioneDB"));
                 Assert.Equal("/dev/ttyUSB1", Text(form, "comboBox_WMBusSetupRepeaterUSBCOM"));
@@ -221,16 +192,16 @@ namespace HIDBootLoader.Tests
         {
             using (Form1 form = Start())
             {
-                Sql(form, "INSERT INTO WMBUS_CONTATORI (ID, ID_IMPIANTO, MATRICOLA, NOME_DISPOSITIVO, MEDIUM) VALUES (7, 1, '00000001', 'Contatore cucina', '07')");
-                Sql(form, "INSERT INTO WMBUS_DATABLOCK VALUES (4, 7, 1, 'Volume', '0C', '13', 'm3')");
+                FormHost.Sql(form, "INSERT INTO WMBUS_CONTATORI (ID, ID_IMPIANTO, MATRICOLA, NOME_DISPOSITIVO, MEDIUM) VALUES (7, 1, '00000001', 'Contatore cucina', '07')");
+                FormHost.Sql(form, "INSERT INTO WMBUS_DATABLOCK VALUES (4, 7, 1, 'Volume', '0C', '13', 'm3')");
                 FormHost.Click(form, "button_MenuTopWMBusSetupContatori");
                 Assert.Same(FormHost.Get<Panel>(form, "panel_WMBusSetupContatori"), FormHost.Get<Panel>(form, "panel_SetupContatoriDettagli").Parent);
 
-                MouseDown(form, "dataGridView_WMBusSetupContatoriLista", 0);
+                FormHost.MouseDown(form, "dataGridView_WMBusSetupContatoriLista", 0);
                 Assert.Equal("Contatore cucina", Text(form, "textBox_SetupContatoriNomeDispositivo"));
                 Assert.Equal("Acqua", Text(form, "textBox_SetupContatoriGrandezza"));
 
-                MouseDown(form, "dataGridView_WMBusSetupContatoriDatablock", 0);
+                FormHost.MouseDown(form, "dataGridView_WMBusSetupContatoriDatablock", 0);
                 Control.ControlCollection info = FormHost.Get<TableLayoutPanel>(form, "tableLayoutPanel_WMBusSetupContatoriDBInfo").Controls;
                 Assert.Equal(10, info.Count);
                 Assert.Equal("VIF", info[6].Text);
