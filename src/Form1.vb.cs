@@ -222,11 +222,11 @@ namespace HIDBootLoader
         {
             if (SelectedWirelessDeviceS != null)
             {
-                // This save passes the decoded manufacturer text, while the plant-panel save below
-                // passes the raw manufacturer value.
+                // Like the plant-panel save below, this keeps the raw manufacturer value; the
+                // decoded text is only shown.
                 SelectedWirelessDeviceS.SetSystemDevice(
                     SelectedWirelessDeviceS.getId(),
-                    Contatore_ManufCodeDecode(SelectedWirelessDeviceS.getManufacturer()),
+                    SelectedWirelessDeviceS.getManufacturer(),
                     txtWMBusMatricola.Text,
                     txtWMBusCognome.Text,
                     txtWMBusNome.Text,

@@ -73,6 +73,7 @@ namespace HIDBootLoader.Tests
                 // Ids run against the serial order: row 1 must still load the meter it shows.
                 AddMeter(form, 1, "00000002", "Rossi");
                 AddMeter(form, 1, "00000001", "Bianchi");
+                FormHost.Sql(form, "UPDATE WMBUS_CONTATORI SET COSTRUTTORE = '2C2D'");
                 FormHost.Click(form, "button_MenuTopWMBusRicercaContatori");
                 FormHost.CellClick(form, "dgvListaContatoriImpianto", 0, 1);
                 Assert.Equal("Rossi", Grid(form, "dgvListaContatoriImpianto").Rows[1].Cells[2].Value);
@@ -85,6 +86,10 @@ namespace HIDBootLoader.Tests
                 FormHost.Click(form, "button_WMBusRicercaContatoriImpiantoSalvaDati");
 
                 Assert.Equal(new[] { "00000009", "Neri", "cantina", "lato nord" }, Assert.Single(FormHost.Sql(form, "SELECT MATRICOLA, COGNOME, NOTE1, NOTE2 FROM WMBUS_CONTATORI WHERE ID = 1")));
+
+                // The other save keeps the manufacturer code as stored, not its decoded letters.
+                FormHost.Click(form, "button_WMBusRicercaContatoriSalvaDati");
+                Assert.Equal("2C2D", FormHost.Sql(form, "SELECT COSTRUTTORE FROM WMBUS_CONTATORI WHERE ID = 1")[0][0]);
             }
         }
 
