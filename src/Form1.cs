@@ -1000,8 +1000,10 @@ namespace HIDBootLoader
                 }
 
 
-                catch (System.UnauthorizedAccessException)
+                catch (Exception ex) when (ex is System.UnauthorizedAccessException || ex is System.IO.IOException || ex is TimeoutException)
                 {
+                    // A port that fails after opening is closed again, so the next test can open it.
+                    serialPort1.Close();
                     enablePrint = true;
 
                     if (enablePrint == true)
@@ -1262,8 +1264,10 @@ namespace HIDBootLoader
                 }
 
 
-                catch (System.UnauthorizedAccessException)
+                catch (Exception ex) when (ex is System.UnauthorizedAccessException || ex is System.IO.IOException || ex is TimeoutException)
                 {
+                    // A port that fails after opening is closed again, so the next test can open it.
+                    serialPort1.Close();
                     enablePrint = true;
 
                     if (enablePrint == true)

@@ -33,12 +33,18 @@ namespace HIDBootLoader.Tests
             Assert.Equal(new[] { "Test Porta RS232...", "Errore Porta RS232...SELECT DEVICE nessuna risposta" }, TestCOM("silent"));
         }
 
-        /// <summary>Starts the stand-in in the given mode (none for null), types its port and clicks
-        /// the test button on the settings panel; returns the lines the click added to listBox1.</summary>
-        private static string[] TestCOM(string mode)
+        [Fact]
+        public void TestCOMReportsAPortThatCannotBeOpened()
+        {
+            Assert.Equal(new[] { "Test Porta RS232...", "Errore in apertura COM" }, TestCOM(null, "/dev/ttyMBUS9"));
+        }
+
+        /// <summary>Starts the stand-in in the given mode (none for null), types its port (or the
+        /// given one) and clicks the test button on the settings panel; returns the lines the click
+        /// added to listBox1.</summary>
+        private static string[] TestCOM(string mode, string port = "")
         {
             Process meter = null;
-            string port = string.Empty;
             try
             {
                 if (mode != null)
