@@ -659,7 +659,7 @@ namespace HIDBootLoader
 
                 // The loop logs a line only when the next one begins, so the last line is logged
                 // here.
-                if ((byteIndex - 1) % (uint)(bytesPerAddress * 16) != 0)
+                if (byteIndex != 0)
                 {
                     tmr_ThreadStatus.Enabled = false;
                     listBox1.Items.Add(hex);
