@@ -145,7 +145,7 @@ namespace HIDBootLoader
             {
                 c.BackgroundImage = imageList_BackgroundButton200_60.Images[0];
             }
-            button_MenuPrincipaleLeftImpianto.Click += button4_Click;
+            button_MenuPrincipaleLeftImpianto.Click += button_MenuPrincipaleLeftImpianto_Click;
             button_MenuPrincipaleLeftImpianto.MouseEnter += button_MenuPrincipaleLeftImpianto_MouseEnter;
             button_MenuPrincipaleLeftImpianto.MouseLeave += button_MenuPrincipaleLeftImpianto_MouseLeave;
             button_MenuPrincipaleLeftLetture.Click += button_MenuPrincipaleLeftLetture_Click;
@@ -235,7 +235,7 @@ namespace HIDBootLoader
             monthCalendarInstallazione.Visible = false;
             monthCalendarInstallazione.BringToFront();
             tbDataInstallazione.Click += tbDataInstallazione_Click;
-            monthCalendarInstallazione.DateSelected += monthCalendarInstallazione_DateSelected_1;
+            monthCalendarInstallazione.DateSelected += monthCalendarInstallazione_DateSelected;
             monthCalendarInstallazione.MouseLeave += monthCalendarInstallazione_MouseLeave;
 
             // Readings
@@ -501,7 +501,7 @@ namespace HIDBootLoader
             ResumeLayout(false);
         }
 
-        private void bwp()
+        private void DisposeComponents()
         {
             if (components != null)
             {

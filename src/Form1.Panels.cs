@@ -10,7 +10,7 @@ namespace HIDBootLoader
 {
 	public partial class Form1 : Form
 	{
-		private void monthCalendarInstallazione_DateSelected_1(object sender, DateRangeEventArgs e)
+		private void monthCalendarInstallazione_DateSelected(object sender, DateRangeEventArgs e)
 		{
 			this.monthCalendarInstallazione.Visible = false;
 			this.tbDataInstallazione.Enabled = true;
@@ -782,7 +782,7 @@ namespace HIDBootLoader
 		{
 			this.KillAllThread();
 		}
-		private void button4_Click(object sender, EventArgs e)
+		private void button_MenuPrincipaleLeftImpianto_Click(object sender, EventArgs e)
 		{
 			this.ClearMenuTopHover();
 			this.ClearMenuLeftHover();

@@ -112,7 +112,7 @@ namespace HIDBootLoader
         {
             label_WMBusRicercaContatoriLocaleTotaliCorrente.Text = "-";
             label_WMBusRicercaContatoriLocaleNuoviCorrente.Text = "-";
-            label_WMBusRicercaContatoriStatoCorrente.Text = new string(Module1.LanguageStrings[0x93]);
+            label_WMBusRicercaContatoriStatoCorrente.Text = new string(Module1.LanguageStrings[147]);
             progressBar_WMBusRicercaContatoriLocale.Value = 0;
             // Clearing the grid's child controls leaves its rows as they are.
             dgvListaContatoriRepeater.Controls.Clear();
@@ -167,7 +167,7 @@ namespace HIDBootLoader
         /// The list is locked while a scan or transfer runs. Stop is never enabled here; it is
         /// disabled in both branches.
         /// </summary>
-        private void WMBusRicercaContatoriBloccaLista_EnableButtons([MarshalAs(UnmanagedType.U1)] bool @lock)
+        private void WMBusRicercaContatoriBloccaLista_EnableButtons(bool @lock)
         {
             if (@lock)
             {
@@ -344,8 +344,7 @@ namespace HIDBootLoader
 
         private unsafe string Contatore_MediumDecode(string id_medium)
         {
-            string barry = null;
-            barry = "";
+            string medium = "";
             // An empty medium code is shown as "-" and is never parsed.
             if (id_medium.Length == 0)
             {
@@ -354,96 +353,96 @@ namespace HIDBootLoader
 
             // id_medium is parsed as hexadecimal, so "0F" gives case 15 and "16" gives case 22. A
             // string that is not valid hex throws here.
-            switch (Convert.ToInt16(id_medium, 0x10))
+            switch (Convert.ToInt16(id_medium, 16))
             {
                 case 0:
-                    barry = new string(Module1.LanguageStrings[0xbb]);
+                    medium = new string(Module1.LanguageStrings[187]);
                     break;
 
                 case 1:
-                    barry = new string(Module1.LanguageStrings[0xbc]);
+                    medium = new string(Module1.LanguageStrings[188]);
                     break;
 
                 case 2:
-                    barry = new string(Module1.LanguageStrings[0xbd]);
+                    medium = new string(Module1.LanguageStrings[189]);
                     break;
 
                 case 3:
-                    barry = new string(Module1.LanguageStrings[0xbe]);
+                    medium = new string(Module1.LanguageStrings[190]);
                     break;
 
                 case 4:
-                    barry = new string(Module1.LanguageStrings[0xbf]);
+                    medium = new string(Module1.LanguageStrings[191]);
                     break;
 
                 case 5:
-                    barry = new string(Module1.LanguageStrings[0xc0]);
+                    medium = new string(Module1.LanguageStrings[192]);
                     break;
 
                 case 6:
-                    barry = new string(Module1.LanguageStrings[0xc1]);
+                    medium = new string(Module1.LanguageStrings[193]);
                     break;
 
                 case 7:
-                    barry = new string(Module1.LanguageStrings[0xc2]);
+                    medium = new string(Module1.LanguageStrings[194]);
                     break;
 
                 case 8:
-                    barry = new string(Module1.LanguageStrings[0xc3]);
+                    medium = new string(Module1.LanguageStrings[195]);
                     break;
 
                 case 9:
-                    barry = new string(Module1.LanguageStrings[0xc4]);
+                    medium = new string(Module1.LanguageStrings[196]);
                     break;
 
                 case 10:
-                    barry = new string(Module1.LanguageStrings[0xc5]);
+                    medium = new string(Module1.LanguageStrings[197]);
                     break;
 
                 case 11:
-                    barry = new string(Module1.LanguageStrings[0xc6]);
+                    medium = new string(Module1.LanguageStrings[198]);
                     break;
 
                 case 12:
-                    barry = new string(Module1.LanguageStrings[0xc7]);
+                    medium = new string(Module1.LanguageStrings[199]);
                     break;
 
                 case 13:
-                    barry = new string(Module1.LanguageStrings[200]);
+                    medium = new string(Module1.LanguageStrings[200]);
                     break;
 
                 case 14:
-                    barry = new string(Module1.LanguageStrings[0xc9]);
+                    medium = new string(Module1.LanguageStrings[201]);
                     break;
 
                 case 15:
-                    barry = new string(Module1.LanguageStrings[0xca]);
+                    medium = new string(Module1.LanguageStrings[202]);
                     break;
 
                 case 22:
-                    barry = new string(Module1.LanguageStrings[0xcb]);
+                    medium = new string(Module1.LanguageStrings[203]);
                     break;
 
                 case 23:
-                    barry = new string(Module1.LanguageStrings[0xcc]);
+                    medium = new string(Module1.LanguageStrings[204]);
                     break;
 
                 case 24:
-                    barry = new string(Module1.LanguageStrings[0xcd]);
+                    medium = new string(Module1.LanguageStrings[205]);
                     break;
 
                 case 25:
-                    barry = new string(Module1.LanguageStrings[0xce]);
+                    medium = new string(Module1.LanguageStrings[206]);
                     break;
 
                 // Every code without its own case, including 16 to 21, falls through to one shared
                 // text.
                 default:
-                    barry = new string(Module1.LanguageStrings[0xcf]);
+                    medium = new string(Module1.LanguageStrings[207]);
                     break;
             }
 
-            return barry;
+            return medium;
         }
 
         private void VisualizzaControlliWMBusImpianto()
@@ -524,9 +523,9 @@ namespace HIDBootLoader
         private unsafe void dgvListaContatoriImpianto_CellClick(object sender, DataGridViewCellEventArgs e)
         {
             TWirelessDevice device = null;
-            bool flag;
-            bool flag2;
-            DataGridViewRow wobj = null;
+            bool unchanged;
+            bool nothingSelected;
+            DataGridViewRow row = null;
             try
             {
                 // Column 5 is the delete column. A click on any other column selects the row and
@@ -537,19 +536,19 @@ namespace HIDBootLoader
                     {
                         return;
                     }
-                    // flag2 is true when no meter is selected yet, so there are no unsaved edits
-                    // to compare against.
-                    flag2 = SelectedWirelessDeviceS == null ? true : false;
-                    if (flag2)
+                    // nothingSelected is true when no meter is selected yet, so there are no
+                    // unsaved edits to compare against.
+                    nothingSelected = SelectedWirelessDeviceS == null;
+                    if (nothingSelected)
                     {
-                        flag = true;
+                        unchanged = true;
                     }
                     else
                     {
                         // Compare every edit field and both notes with the selected device. A
                         // difference in any of them counts as unsaved changes and triggers the
                         // confirmation below.
-                        flag = SelectedWirelessDeviceS.CompareSystemDevice(
+                        unchanged = SelectedWirelessDeviceS.CompareSystemDevice(
                             SelectedWirelessDeviceS.getId(), 
                             SelectedWirelessDeviceS.getManufacturer(), 
                             txtWMBusMatricola.Text, 
@@ -564,7 +563,7 @@ namespace HIDBootLoader
                     // Continue without asking when nothing is selected yet or the edit fields
                     // still match the stored device. Otherwise ask, and switch only if the user
                     // answers Yes, so pending edits are dropped only with consent.
-                    if (flag2 || flag || (MessageBox.Show(new string(Module1.LanguageStrings[0x152]), SWName, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes))
+                    if (nothingSelected || unchanged || (MessageBox.Show(new string(Module1.LanguageStrings[338]), SWName, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes))
                     {
                         SelectedWirelessDeviceS = (TWirelessDevice)SDevices.GetByIndex(e.RowIndex);
                         txtWMBusCognome.Text = SelectedWirelessDeviceS.getCognome();
@@ -590,8 +589,8 @@ namespace HIDBootLoader
                     // key: a saved serial change leaves the device under its old key. This relies
                     // on the grid rows following the order of SDevices.
                     int index = SDevices.IndexOfValue(device);
-                    wobj = dgvListaContatoriImpianto.Rows[index];
-                    dgvListaContatoriImpianto.Rows.Remove(wobj);
+                    row = dgvListaContatoriImpianto.Rows[index];
+                    dgvListaContatoriImpianto.Rows.Remove(row);
                     // The device is removed from the grid, the in-memory list and storage in that
                     // order. The selection is then cleared, because the removed device must not
                     // stay editable.
@@ -609,9 +608,9 @@ namespace HIDBootLoader
         private unsafe void dgvListaContatoriRepeater_CellClick(object sender, DataGridViewCellEventArgs e)
         {
             TWirelessDevice device = null;
-            bool flag;
-            bool flag2;
-            DataGridViewRow wobj = null;
+            bool unchanged;
+            bool nothingSelected;
+            DataGridViewRow row = null;
             try
             {
                 // Column 7 is the delete column of the repeater grid. Any other column selects the
@@ -622,17 +621,17 @@ namespace HIDBootLoader
                     {
                         return;
                     }
-                    flag2 = SelectedWirelessDeviceR == null ? true : false;
-                    if (flag2)
+                    nothingSelected = SelectedWirelessDeviceR == null;
+                    if (nothingSelected)
                     {
-                        flag = true;
+                        unchanged = true;
                     }
                     else
                     {
                         // Only the serial number, the device name and the two labels can be edited
                         // on this panel. The other fields are passed back from the device itself,
                         // so they always compare equal.
-                        flag = SelectedWirelessDeviceR.CompareSystemDevice(
+                        unchanged = SelectedWirelessDeviceR.CompareSystemDevice(
                             SelectedWirelessDeviceR.getId(), 
                             SelectedWirelessDeviceR.getManufacturer(), 
                             textBox_WMBusRicercaContatoriLocaleMatricolaDB.Text, 
@@ -644,7 +643,7 @@ namespace HIDBootLoader
                             SelectedWirelessDeviceR.getCitta(), 
                             SelectedWirelessDeviceR.getNote()) && SelectedWirelessDeviceR.CompareNote(textBox_WMBusRicercaContatoriLocaleLabel1DB.Text, textBox_WMBusRicercaContatoriLocaleLabel2DB.Text);
                     }
-                    if (flag2 || flag || (MessageBox.Show(new string(Module1.LanguageStrings[0x152]), SWName, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes))
+                    if (nothingSelected || unchanged || (MessageBox.Show(new string(Module1.LanguageStrings[338]), SWName, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes))
                     {
                         // The selection is taken by position from DDevices, so the grid rows must
                         // be in the same order as DDevices.
@@ -667,8 +666,8 @@ namespace HIDBootLoader
                     // nothing is removed from storage.
                     device = (TWirelessDevice)DDevices.GetByIndex(e.RowIndex);
                     int index = DDevices.IndexOfKey(device.getSerialNumber());
-                    wobj = dgvListaContatoriRepeater.Rows[index];
-                    dgvListaContatoriRepeater.Rows.Remove(wobj);
+                    row = dgvListaContatoriRepeater.Rows[index];
+                    dgvListaContatoriRepeater.Rows.Remove(row);
                     DDevices.Remove(device.getSerialNumber());
                     SelectedWirelessDeviceR = null;
                     VisualizzaControlliWMBusRepeater();
@@ -690,17 +689,17 @@ namespace HIDBootLoader
         private void CopiaSuImpianto()
         {
             int index = 0;
-            string skey = null;
+            string key = null;
             index = 0;
             // Copy every device found through the repeater into the plant list, keyed by serial
             // number. Keys already in SDevices are skipped, so existing plant entries and their
             // owner data are never overwritten. With 3 found and 1 already present, 2 are added.
             for (int i = DDevices.Count - 1; index <= i; index++)
             {
-                skey = (string)DDevices.GetKey(index);
-                if (!SDevices.ContainsKey(skey))
+                key = (string)DDevices.GetKey(index);
+                if (!SDevices.ContainsKey(key))
                 {
-                    SDevices.Add(skey, DDevices.GetByIndex(index));
+                    SDevices.Add(key, DDevices.GetByIndex(index));
                 }
             }
         }
@@ -726,18 +725,18 @@ namespace HIDBootLoader
 
         /// <summary>
         /// This attribute lets the finally block run base.Dispose even after a corrupted-state
-        /// exception from bwp.
+        /// exception from DisposeComponents.
         /// </summary>
         [HandleProcessCorruptedStateExceptions]
-        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected override void Dispose(bool disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 try
                 {
-                    // bwp runs only on explicit disposal. The finally block makes sure the base
-                    // form is always disposed, even if bwp throws.
-                    bwp();
+                    // DisposeComponents runs only on explicit disposal. The finally block makes
+                    // sure the base form is always disposed, even if DisposeComponents throws.
+                    DisposeComponents();
                 }
                 finally
                 {

@@ -13,86 +13,86 @@ namespace HIDBootLoader
         {
 
 
-            // Each control whose text is a row number of languageStrings gets that row's text, and
+            // Each control whose text is a row number of the language table gets that row's text, and
             // child controls are handled first. The text is read with atoi on an ANSI copy, so
             // "12" or "12abc" selects row 12. Text that does not start with a number gives 0 and
             // is left unchanged, so row 0 is never selected. maxRows is an exclusive upper bound.
-            foreach (Control document in control.Controls)
+            foreach (Control child in control.Controls)
             {
-                if (document.Controls != null)
+                if (child.Controls != null)
                 {
-                    LanguageUpdateEnumLabel(document,maxRows);
+                    LanguageUpdateEnumLabel(child,maxRows);
                 }
 
                 // Types are matched exactly, so a control derived from one of these classes is not
                 // translated or restyled here.
-                if (document.GetType() == typeof(System.Windows.Forms.GroupBox))
+                if (child.GetType() == typeof(System.Windows.Forms.GroupBox))
                 {
-                    Int32 indexString = atoi((sbyte*)(void*)Marshal.StringToHGlobalAnsi(document.Text));
+                    Int32 indexString = atoi((sbyte*)(void*)Marshal.StringToHGlobalAnsi(child.Text));
                     if (indexString != 0)
                     {
                         if (indexString < maxRows)
                         {
-                            document.Text = new string(Module1.LanguageStrings[indexString]);
+                            child.Text = new string(Module1.LanguageStrings[indexString]);
                         }
 
                     }
                 }
-                else if (document.GetType() == typeof(System.Windows.Forms.CheckBox))
+                else if (child.GetType() == typeof(System.Windows.Forms.CheckBox))
                 {
-                    Int32 indexString = atoi((sbyte*)(void*)Marshal.StringToHGlobalAnsi(document.Text));
+                    Int32 indexString = atoi((sbyte*)(void*)Marshal.StringToHGlobalAnsi(child.Text));
                     if (indexString != 0)
                     {
                         if (indexString < maxRows)
                         {
-                            document.Text = new string(Module1.LanguageStrings[indexString]);
+                            child.Text = new string(Module1.LanguageStrings[indexString]);
                         }
                     }
                 }
-                else if (document.GetType() == typeof(System.Windows.Forms.Label))
+                else if (child.GetType() == typeof(System.Windows.Forms.Label))
                 {
-                    Int32 indexString = atoi((sbyte*)(void*)Marshal.StringToHGlobalAnsi(document.Text));
+                    Int32 indexString = atoi((sbyte*)(void*)Marshal.StringToHGlobalAnsi(child.Text));
                     if (indexString != 0)
                     {
                         if (indexString < maxRows)
                         {
-                            document.Text = new string(Module1.LanguageStrings[indexString]);
+                            child.Text = new string(Module1.LanguageStrings[indexString]);
                         }
                     }
                 }
-                else if (document.GetType() == typeof(System.Windows.Forms.Button))
+                else if (child.GetType() == typeof(System.Windows.Forms.Button))
                 {
                     
 
-                    Int32 indexString = atoi((sbyte*)(void*)Marshal.StringToHGlobalAnsi(document.Text));
+                    Int32 indexString = atoi((sbyte*)(void*)Marshal.StringToHGlobalAnsi(child.Text));
                     if (indexString != 0)
                     {
                         if (indexString < maxRows)
                         {
-                            document.Text = new string(Module1.LanguageStrings[indexString]);
+                            child.Text = new string(Module1.LanguageStrings[indexString]);
                         }
                     }
 
                     // Buttons are restyled whether or not their text was translated.
-                    Button buttonDocument = (Button)document; ;
-                    buttonDocument.BackColor = ButtonColorDefault;
-                    buttonDocument.FlatAppearance.MouseOverBackColor = ButtonColorMouseOver;
-                    buttonDocument.FlatAppearance.BorderColor = ButtonBorderColor;
+                    Button button = (Button)child;
+                    button.BackColor = ButtonColorDefault;
+                    button.FlatAppearance.MouseOverBackColor = ButtonColorMouseOver;
+                    button.FlatAppearance.BorderColor = ButtonBorderColor;
                 }
-                else if (document.GetType() == typeof(System.Windows.Forms.DataGridView))
+                else if (child.GetType() == typeof(System.Windows.Forms.DataGridView))
                 {
                     
                     
                     // Grid columns are not in Controls, so their header texts are translated only
                     // here.
-                    foreach (DataGridViewColumn pointer in ((DataGridView)document).Columns)
+                    foreach (DataGridViewColumn column in ((DataGridView)child).Columns)
                     {
-                        Int32 indexString = atoi((sbyte*)(void*)Marshal.StringToHGlobalAnsi(pointer.HeaderText));
+                        Int32 indexString = atoi((sbyte*)(void*)Marshal.StringToHGlobalAnsi(column.HeaderText));
                         if (indexString != 0)
                         {
                             if (indexString < maxRows)
                             {
-                                pointer.HeaderText = new string(Module1.LanguageStrings[indexString]);
+                                column.HeaderText = new string(Module1.LanguageStrings[indexString]);
                             }
 
                         }
@@ -100,19 +100,19 @@ namespace HIDBootLoader
                     }
 
                 }
-                else if (document.GetType() == typeof(System.Windows.Forms.TabControl))
+                else if (child.GetType() == typeof(System.Windows.Forms.TabControl))
                 {
                     // TabControl.Controls holds the tab pages, so the recursion reaches their
                     // children. TabPage is not matched above, so the tab captions are translated
                     // here.
-                    foreach (TabPage pointer in ((TabControl)document).TabPages)
+                    foreach (TabPage tabPage in ((TabControl)child).TabPages)
                     {
-                        Int32 indexString = atoi((sbyte*)(void*)Marshal.StringToHGlobalAnsi(pointer.Text));
+                        Int32 indexString = atoi((sbyte*)(void*)Marshal.StringToHGlobalAnsi(tabPage.Text));
                         if (indexString != 0)
                         {
                             if (indexString < maxRows)
                             {
-                                pointer.Text = new string(Module1.LanguageStrings[indexString]);
+                                tabPage.Text = new string(Module1.LanguageStrings[indexString]);
                             }
                         }
                     }
@@ -283,7 +283,7 @@ namespace HIDBootLoader
             // Both handles start as the Win32 invalid-handle value, so the two CloseHandle calls
             // at the end always get a value.
             void* myDeviceHandle = (void*)(-1);
-            void* myDeviceReadHandles = (void*)(-1);
+            void* myDeviceReadHandle = (void*)(-1);
 
             if (status == false)
             {
@@ -301,7 +301,7 @@ namespace HIDBootLoader
                     // may overwrite it.
                     lError = GetLastError();
 
-                    myDeviceReadHandles = CreateFileA(myDevicePathName + 4, 0x80000000u, 0x3, null, 3, 0, null);
+                    myDeviceReadHandle = CreateFileA(myDevicePathName + 4, 0x80000000u, 0x3, null, 3, 0, null);
                     readError = GetLastError();
                     if ((readError == 0) && (lError == 0))
                     {
@@ -329,7 +329,7 @@ namespace HIDBootLoader
                     myDeviceHandle = CreateFileA(myDevicePathName + 4, 0x40000000u, 0x3, null, 3, 0, null);
                     lError = GetLastError();
 
-                    myDeviceReadHandles = CreateFileA(myDevicePathName + 4, 0x80000000u, 0x3, null, 3, 0, null);
+                    myDeviceReadHandle = CreateFileA(myDevicePathName + 4, 0x80000000u, 0x3, null, 3, 0, null);
                     readError = GetLastError();
                     if ((readError == 0) && (lError == 0))
                     {
@@ -360,7 +360,7 @@ namespace HIDBootLoader
                 tmr_ThreadStatus.Enabled = true;
             }
             CloseHandle(myDeviceHandle);
-            CloseHandle(myDeviceReadHandles);
+            CloseHandle(myDeviceReadHandle);
 
             return status;
         }
@@ -742,7 +742,7 @@ namespace HIDBootLoader
             byte[] TxBufferData;
             byte[] RxBufferData;
             int numcharred;
-            byte xor_temp=0;
+            byte checksum=0;
             int j;
             byte[] SEND_NKE_TEST;
             // The fourth byte is the low byte of the sum of the two before it: 123 + 0xFD = 376,
@@ -818,9 +818,9 @@ namespace HIDBootLoader
                         // is 0x68.
                         for (j = 0; j < 11; j++)
                         {
-                            xor_temp += SEND_NKE_TEST[j + 4];
+                            checksum += SEND_NKE_TEST[j + 4];
                         }
-                        SEND_NKE_TEST[15] = xor_temp;
+                        SEND_NKE_TEST[15] = checksum;
                         
                         serialPort1.Write(SEND_NKE_TEST, 0, 17);
 
@@ -919,16 +919,16 @@ namespace HIDBootLoader
                             }                                 
                             else if (RxBufferData[0] == 0x68 && RxBufferData[3] == 0x68 && RxBufferData[numrchare - 1] == 0x16)
                             {
-                                xor_temp = 0x00;
+                                checksum = 0x00;
                                 // The sum runs over as many bytes from index 4 as the length byte
                                 // gives, wraps at 8 bits, and is compared with the byte before the
                                 // end byte. With length 3 it sums indexes 4 to 6 and compares with
                                 // index 7.
                                 for (j = 0; j < RxBufferData[1]; j++)
                                 {
-                                    xor_temp += RxBufferData[j + 4];
+                                    checksum += RxBufferData[j + 4];
                                 }
-                                if (xor_temp == RxBufferData[numrchare - 2])
+                                if (checksum == RxBufferData[numrchare - 2])
                                 {
                                     enablePrint = true;
                                     if (enablePrint == true)
@@ -1025,7 +1025,7 @@ namespace HIDBootLoader
             byte[] TxBufferData;
             byte[] RxBufferData;
             int numcharred;
-            byte xor_temp = 0;
+            byte checksum = 0;
             int j;
             byte[] SEND_NKE_TEST;
             byte[] REQ_UD2_TEST = { 0x10, (byte)123, 0xfd, (byte)120, 0x16 };
@@ -1099,9 +1099,9 @@ namespace HIDBootLoader
                         // sum of indexes 4 to 14, stored at index 15.
                         for (j = 0; j < 11; j++)
                         {
-                            xor_temp += SEND_NKE_TEST[j + 4];
+                            checksum += SEND_NKE_TEST[j + 4];
                         }
-                        SEND_NKE_TEST[15] = xor_temp;
+                        SEND_NKE_TEST[15] = checksum;
 
                         serialPort1.Write(SEND_NKE_TEST, 0, 17);
 
@@ -1190,12 +1190,12 @@ namespace HIDBootLoader
                             }
                             else if (RxBufferData[0] == 0x68 && RxBufferData[3] == 0x68 && RxBufferData[numrchare - 1] == 0x16)
                             {
-                                xor_temp = 0x00;
+                                checksum = 0x00;
                                 for (j = 0; j < RxBufferData[1]; j++)
                                 {
-                                    xor_temp += RxBufferData[j + 4];
+                                    checksum += RxBufferData[j + 4];
                                 }
-                                if (xor_temp == RxBufferData[numrchare - 2])
+                                if (checksum == RxBufferData[numrchare - 2])
                                 {
                                     enablePrint = true;
                                     if (enablePrint == true)
