@@ -23,14 +23,13 @@ namespace HIDBootLoader
 		/// </summary>
 		private void ClearMenuLeftHover()
 		{
-			bool flag = true;
-			if (this.panel_Lettura.Visible == flag || this.panel_DeskLetture.Visible == flag)
+			if (this.panel_Lettura.Visible || this.panel_DeskLetture.Visible)
 			{
 				this.button_MenuPrincipaleLeftLetture.BackgroundImage = this.imageList_BackgroundButton200_60.Images[0];
 			}
 			else
 			{
-				if (this.panel_ImpostazioniLC.Visible == flag || this.panel_ImpostazioniSW.Visible == flag)
+				if (this.panel_ImpostazioniLC.Visible || this.panel_ImpostazioniSW.Visible)
 				{
 					this.button_MenuPrincipaleLeftImpostazioni.BackgroundImage = this.imageList_BackgroundButton200_60.Images[0];
 				}
@@ -67,20 +66,19 @@ namespace HIDBootLoader
 		/// </summary>
 		private void UpdateMenuLeft()
 		{
-			bool flag = true;
-			if (this.panel_DeskLetture.Visible == flag || this.panel_Lettura.Visible == flag)
+			if (this.panel_DeskLetture.Visible || this.panel_Lettura.Visible)
 			{
 				this.button_MenuPrincipaleLeftLetture.BackgroundImage = this.imageList_BackgroundButton200_60.Images[2];
 			}
 			else
 			{
-				if (this.panel_ListaImpianti.Visible == flag || this.panel_InfoImpianto.Visible == flag || this.panel_AnagraficaImpianto.Visible == flag || this.panel_NuovaLettura.Visible == flag || this.panel_CMBusSetupContatori.Visible == flag || this.panel_CMBusRicercaContatori.Visible == flag || this.panel_ListaImpianti.Visible == flag)
+				if (this.panel_ListaImpianti.Visible || this.panel_InfoImpianto.Visible || this.panel_AnagraficaImpianto.Visible || this.panel_NuovaLettura.Visible || this.panel_CMBusSetupContatori.Visible || this.panel_CMBusRicercaContatori.Visible || this.panel_ListaImpianti.Visible)
 				{
 					this.button_MenuPrincipaleLeftImpianto.BackgroundImage = this.imageList_BackgroundButton200_60.Images[2];
 				}
 				else
 				{
-					if (this.panel_ImpostazioniSW.Visible == flag || this.panel_ImpostazioniLC.Visible == flag)
+					if (this.panel_ImpostazioniSW.Visible || this.panel_ImpostazioniLC.Visible)
 					{
 						this.button_MenuPrincipaleLeftImpostazioni.BackgroundImage = this.imageList_BackgroundButton200_60.Images[2];
 					}
@@ -102,26 +100,11 @@ namespace HIDBootLoader
 		/// </summary>
 		private void PannelliOff()
 		{
-			IEnumerator enumerator = null;
-			Control control = null;
-			try
+			foreach (Control control in this.panelContent.Controls)
 			{
-				enumerator = this.panelContent.Controls.GetEnumerator();
-				while (enumerator.MoveNext())
+				if (control.GetType() == typeof(Panel))
 				{
-					control = (Control)enumerator.Current;
-					if (control.GetType() == typeof(Panel))
-					{
-						control.Visible = false;
-					}
-				}
-			}
-			finally
-			{
-				IDisposable @enum = enumerator as IDisposable;
-				if (@enum != null)
-				{
-					@enum.Dispose();
+					control.Visible = false;
 				}
 			}
 		}
@@ -165,15 +148,13 @@ namespace HIDBootLoader
 			for (int i = 0; i < this.tableLayoutPanelImpianti.Controls.Count; i++)
 			{
 				Button button = (Button)this.tableLayoutPanelImpianti.Controls[i];
-				Color bkcolor = Color.White;
-				button.BackColor = bkcolor;
+				button.BackColor = Color.White;
 			}
-			Button button2 = (Button)sender;
-			button2.BackColor = this.ButtonColorMouseOver;
-			string tag = (string)button2.Tag;
-			int num = Convert.ToInt32(tag);
-			Module1.SelectedImpiantoId = num;
-			this.mostraDatiImpianti(num);
+			Button clickedButton = (Button)sender;
+			clickedButton.BackColor = this.ButtonColorMouseOver;
+			int idImpianto = Convert.ToInt32((string)clickedButton.Tag);
+			Module1.SelectedImpiantoId = idImpianto;
+			this.mostraDatiImpianti(idImpianto);
 		}
 		private void mostraAnteprimaLettura(int id_impianto)
 		{
@@ -356,8 +337,7 @@ namespace HIDBootLoader
 		}
 		private void radioButton_FiltraLetturePerImpianto_CheckedChanged(object sender, EventArgs e)
 		{
-			bool flag = true;
-			if (this.radioButton_FiltraLetturePerImpianto.Checked == flag)
+			if (this.radioButton_FiltraLetturePerImpianto.Checked)
 			{
 				this.panel_LettureSelezioneImpianto.Visible = true;
 			}
@@ -368,8 +348,7 @@ namespace HIDBootLoader
 		}
 		private void radioButton_FiltraLetturePerData_CheckedChanged(object sender, EventArgs e)
 		{
-			bool flag = true;
-			if (this.radioButton_FiltraLetturePerData.Checked == flag)
+			if (this.radioButton_FiltraLetturePerData.Checked)
 			{
 				this.panel_LettureSelezioneDate.Visible = true;
 			}
@@ -385,8 +364,7 @@ namespace HIDBootLoader
 		}
 		private void radioButton_LettureTuttiImpianti_CheckedChanged(object sender, EventArgs e)
 		{
-			bool flag = true;
-			if (this.radioButton_LettureTuttiImpianti.Checked == flag)
+			if (this.radioButton_LettureTuttiImpianti.Checked)
 			{
 				this.comboBox_LettureSelezioneImpianto.SelectedIndex = -1;
 				this.comboBox_LettureSelezioneImpiantoId.SelectedIndex = -1;
@@ -403,7 +381,6 @@ namespace HIDBootLoader
 		}
 		private void dataGridView_LetturaListaContatori_CellMouseDown(object sender, DataGridViewCellMouseEventArgs e)
 		{
-			bool flag = true;
 			if (e.RowIndex <= this.dataGridView_LetturaListaContatori.RowCount)
 			{
 				if (e.RowIndex >= 0)
@@ -412,7 +389,7 @@ namespace HIDBootLoader
 					// The checkbox chooses the last argument, 1 or 0, for the same query on column
 					// 5 of the clicked row. Afterwards the first row of the details grid is
 					// highlighted.
-					if (this.checkBox_LetturaCheckToLog.Checked == flag)
+					if (this.checkBox_LetturaCheckToLog.Checked)
 					{
 						this.UpdateTableDatiLettura(this.dataGridView_LettureDatiContatore, this.dataGridView_LetturaListaContatori.Rows[e.RowIndex].Cells[5].Value.ToString(), "LETTURE_CONTATORI", 1);
 					}
@@ -464,19 +441,13 @@ namespace HIDBootLoader
 				{
 					if (RowIndex == i)
 					{
-						Color selectionBackColor = default(Color);
-						Color c = Color.Silver;
-						table.Rows[i].Cells[j].Style.BackColor = c;
-						selectionBackColor = Color.Silver;
-						table.Rows[i].Cells[j].Style.SelectionBackColor = selectionBackColor;
+						table.Rows[i].Cells[j].Style.BackColor = Color.Silver;
+						table.Rows[i].Cells[j].Style.SelectionBackColor = Color.Silver;
 					}
 					else
 					{
-						Color selectionBackColor = default(Color);
-						Color c = Color.White;
-						table.Rows[i].Cells[j].Style.BackColor = c;
-						selectionBackColor = Color.White;
-						table.Rows[i].Cells[j].Style.SelectionBackColor = selectionBackColor;
+						table.Rows[i].Cells[j].Style.BackColor = Color.White;
+						table.Rows[i].Cells[j].Style.SelectionBackColor = Color.White;
 					}
 				}
 			}
@@ -496,12 +467,11 @@ namespace HIDBootLoader
 		}
 		private void checkBox_LetturaCheckToLog_CheckedChanged(object sender, EventArgs e)
 		{
-			bool flag = true;
 			// Tag holds the row last clicked through CustomHandleDataGridViewCellMouseDown. When
 			// it is negative, there is no selected row to reload.
 			if (Convert.ToInt32(this.dataGridView_LetturaListaContatori.Tag) >= 0)
 			{
-				if (this.checkBox_LetturaCheckToLog.Checked == flag)
+				if (this.checkBox_LetturaCheckToLog.Checked)
 				{
 					this.UpdateTableDatiLettura(this.dataGridView_LettureDatiContatore, this.dataGridView_LetturaListaContatori.Rows[Convert.ToInt32(this.dataGridView_LetturaListaContatori.Tag)].Cells[5].Value.ToString(), "LETTURE_CONTATORI", 1);
 				}
@@ -583,7 +553,7 @@ namespace HIDBootLoader
 					}
 					else
 					{
-						if (MessageBox.Show(new string(Module1.LanguageStrings[165]), HIDBootLoader.Form1.SWName, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+						if (MessageBox.Show(new string(Module1.LanguageStrings[165]), SWName, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
 						{
 							Module1.FWUpgradeAccepted = 1;
 							this.PannelliOff();
@@ -652,14 +622,12 @@ namespace HIDBootLoader
 		}
 		private void ClearSetupContatore()
 		{
-			int num = 1;
 			this.textBox_SetupContatoriMatricola.Text = "";
 			this.textBox_SetupContatoriNomeDispositivo.Text = "";
 			this.textBox_SetupContatoriLabel1.Text = "";
 			this.textBox_SetupContatoriLabel2.Text = "";
 			this.textBox_SetupContatoriDataInstallazione.Text = "";
-			decimal num2 = (decimal)num;
-			this.numericUpDown_SetupContatoriIDPrimario.Value = num2;
+			this.numericUpDown_SetupContatoriIDPrimario.Value = 1;
 			this.comboBox_SetupContatoriIndirizzamento.SelectedIndex = 0;
 			this.comboBox_SetupContatoriBaudrate.SelectedIndex = 3;
 			this.textBox_SetupContatoriCodiceCostruttore.Text = "";
@@ -685,11 +653,7 @@ namespace HIDBootLoader
 		/// </summary>
 		private unsafe sbyte* StringForSQL(string myString)
 		{
-			sbyte* result;
-			IntPtr intPtr = Marshal.StringToHGlobalAnsi(myString.Trim());
-			sbyte* value = (sbyte*)intPtr.ToPointer();
-			result = value;
-			return result;
+			return (sbyte*)Marshal.StringToHGlobalAnsi(myString.Trim()).ToPointer();
 		}
 		/// <summary>
 		/// An existing meter, found when the lookup returns a value above 0, is updated, and a new
@@ -797,15 +761,13 @@ namespace HIDBootLoader
 		}
 		private void button_MenuTop_MouseEnter(object sender, EventArgs e)
 		{
-			Button button = null;
-			button = (Button)sender;
+			Button button = (Button)sender;
 			button.BackgroundImage = this.imageList_Background128_100.Images[1];
 			this.UpdateMenuTop();
 		}
 		private void button_MenuTop_MouseLeave(object sender, EventArgs e)
 		{
-			Button button = null;
-			button = (Button)sender;
+			Button button = (Button)sender;
 			button.BackgroundImage = this.imageList_Background128_100.Images[0];
 			this.UpdateMenuTop();
 		}
