@@ -112,7 +112,7 @@ namespace HIDBootLoader
 		/// Resets the search panel to its idle state before showing it: results are cleared, Start
 		/// is enabled, Stop is disabled, the progress bar is at zero, and the counters show "-".
 		/// </summary>
-		private unsafe void VisualizzaPannello_CMBUSRicercaContatori()
+		private void VisualizzaPannello_CMBUSRicercaContatori()
 		{
 			this.PannelliOff();
 			this.tlContatoriRicercaContainer.Controls.Clear();
@@ -518,7 +518,7 @@ namespace HIDBootLoader
 			this.ClearMenuTopHover();
 			this.UpdateMenuTop();
 		}
-		private unsafe void CheckFWUpgrade()
+		private void CheckFWUpgrade()
 		{
 			// The upgrade check runs only when all of these hold: flagLogin is 1, a device is
 			// attached, that device is type 2, and its firmware string has been read. Clearing
@@ -574,7 +574,7 @@ namespace HIDBootLoader
 		/// Disables every action that needs the converter and clears the stored firmware string. It
 		/// also re-arms flagLogin so CheckFWUpgrade runs again on the next attach.
 		/// </summary>
-		private unsafe void UIDeviceRemoved(int typeOfDeviceAttached)
+		private void UIDeviceRemoved(int typeOfDeviceAttached)
 		{
 			this.button_MenuTopWMBusRicercaContatori.Enabled = false;
 			this.button_MenuTopWMBusLetturaContatori.Enabled = false;
@@ -596,7 +596,7 @@ namespace HIDBootLoader
 		/// enables only the wireless search. Type 3, and any other value, changes only the
 		/// connection label.
 		/// </summary>
-		private unsafe void UIDeviceAttached(int typeOfDeviceAttached)
+		private void UIDeviceAttached(int typeOfDeviceAttached)
 		{
 			if (typeOfDeviceAttached == 2)
 			{
@@ -680,7 +680,7 @@ namespace HIDBootLoader
 		/// Rebuilds the grid from SDevices, in its order (by serial number), which the row
 		/// handlers rely on.
 		/// </summary>
-		private unsafe void FilldgContatorImpianto()
+		private void FilldgContatorImpianto()
 		{
 			this.dgvListaContatoriImpianto.Rows.Clear();
 			for (int i = 0; i < this.SDevices.Count; i++)

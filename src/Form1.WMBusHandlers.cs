@@ -108,7 +108,7 @@ namespace HIDBootLoader
             }
         }
 
-        private unsafe void WMBusRicercaContatori_InitRepeater()
+        private void WMBusRicercaContatori_InitRepeater()
         {
             label_WMBusRicercaContatoriLocaleTotaliCorrente.Text = "-";
             label_WMBusRicercaContatoriLocaleNuoviCorrente.Text = "-";
@@ -203,8 +203,6 @@ namespace HIDBootLoader
             int srv = 0;
             int TStamp = 0;
 
-            SNR = null;
-            wmbus = null;
             // The serial text is read from 4 bytes past the start of Module1.awq.
             SNR = new string((sbyte*)Module1.awq + 4);
             wmbus = new WMBUS();
@@ -312,7 +310,6 @@ namespace HIDBootLoader
 
         private void WMBusSetupContatori_DetailClear()
         {
-            int num2 = 1;
             textBox_SetupContatoriMatricola.Text = "";
             textBox_SetupContatoriNomeDispositivo.Text = "";
             textBox_SetupContatoriLabel1.Text = "";
@@ -320,7 +317,7 @@ namespace HIDBootLoader
             textBox_SetupContatoriDataInstallazione.Text = "";
             // Clearing resets the primary id to 1, the addressing to the first entry and the baud
             // rate to the fourth entry, not to empty values.
-            numericUpDown_SetupContatoriIDPrimario.Value = (long)num2;
+            numericUpDown_SetupContatoriIDPrimario.Value = 1;
             comboBox_SetupContatoriIndirizzamento.SelectedIndex = 0;
             comboBox_SetupContatoriBaudrate.SelectedIndex = 3;
             textBox_SetupContatoriCodiceCostruttore.Text = "";
@@ -342,7 +339,7 @@ namespace HIDBootLoader
             tableLayoutPanel_WMBusSetupContatoriDBInfo.Controls.Clear();
         }
 
-        private unsafe string Contatore_MediumDecode(string id_medium)
+        private string Contatore_MediumDecode(string id_medium)
         {
             string medium = "";
             // An empty medium code is shown as "-" and is never parsed.
@@ -520,7 +517,7 @@ namespace HIDBootLoader
 
         }
 
-        private unsafe void dgvListaContatoriImpianto_CellClick(object sender, DataGridViewCellEventArgs e)
+        private void dgvListaContatoriImpianto_CellClick(object sender, DataGridViewCellEventArgs e)
         {
             TWirelessDevice device = null;
             bool unchanged;
@@ -605,7 +602,7 @@ namespace HIDBootLoader
             }
         }
 
-        private unsafe void dgvListaContatoriRepeater_CellClick(object sender, DataGridViewCellEventArgs e)
+        private void dgvListaContatoriRepeater_CellClick(object sender, DataGridViewCellEventArgs e)
         {
             TWirelessDevice device = null;
             bool unchanged;
@@ -688,15 +685,12 @@ namespace HIDBootLoader
 
         private void CopiaSuImpianto()
         {
-            int index = 0;
-            string key = null;
-            index = 0;
             // Copy every device found through the repeater into the plant list, keyed by serial
             // number. Keys already in SDevices are skipped, so existing plant entries and their
             // owner data are never overwritten. With 3 found and 1 already present, 2 are added.
-            for (int i = DDevices.Count - 1; index <= i; index++)
+            for (int index = 0; index < DDevices.Count; index++)
             {
-                key = (string)DDevices.GetKey(index);
+                string key = (string)DDevices.GetKey(index);
                 if (!SDevices.ContainsKey(key))
                 {
                     SDevices.Add(key, DDevices.GetByIndex(index));

@@ -557,8 +557,7 @@ namespace HIDBootLoader
         unsafe void printBuffer(byte* buffer, UInt32 size)
         {
 
-            string hex = null;
-            hex = "";   
+            string hex = "";
 
             for(UInt32 i = 0; i<size;i++)
             {
@@ -573,11 +572,11 @@ namespace HIDBootLoader
                         tmr_ThreadStatus.Enabled = true;
                         hex = "";
                     }
-                    hex = "  " + HexToString(((byte*)(buffer))[i], 1);
+                    hex = "  " + HexToString(buffer[i], 1);
                 }
                 else
                 {
-                    hex += " " + HexToString(((byte*)(buffer))[i], 1);
+                    hex += " " + HexToString(buffer[i], 1);
 
                 }
                 
@@ -747,7 +746,7 @@ namespace HIDBootLoader
             byte[] SEND_NKE_TEST;
             // The fourth byte is the low byte of the sum of the two before it: 123 + 0xFD = 376,
             // and 376 - 256 = 120.
-            byte[] REQ_UD2_TEST   ={0x10,(byte)123,0xfd,(byte)120, 0x16};
+            byte[] REQ_UD2_TEST   ={0x10, 123, 0xfd, 120, 0x16};
               int numrchare;
 
 
@@ -1028,7 +1027,7 @@ namespace HIDBootLoader
             byte checksum = 0;
             int j;
             byte[] SEND_NKE_TEST;
-            byte[] REQ_UD2_TEST = { 0x10, (byte)123, 0xfd, (byte)120, 0x16 };
+            byte[] REQ_UD2_TEST = { 0x10, 123, 0xfd, 120, 0x16 };
             int numrchare;
 
 
