@@ -91,8 +91,8 @@ namespace HIDBootLoader
         }
 
         /// <summary>
-        /// Refills the list of the meters found by the current search. The first commit has no
-        /// search that finds meters, so the list stays empty.
+        /// Refills the list of the meters found by the current search. No search in the program
+        /// finds meters yet, so the list stays empty.
         /// </summary>
         private void UpdateTableLayoutScanDeviceFound(int reset)
         {

@@ -1,11 +1,6 @@
-using Microsoft.VisualBasic;
-using Microsoft.VisualBasic.CompilerServices;
 using System;
-using System.ComponentModel;
-using System.Data.OleDb;
 using System.IO;
 using System.IO.Ports;
-using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
