@@ -11,8 +11,7 @@ namespace HIDBootLoader
 		{
 			this.monthCalendarInstallazione.Visible = false;
 			this.tbDataInstallazione.Enabled = true;
-			DateTime _date = this.monthCalendarInstallazione.SelectionStart;
-			this.tbDataInstallazione.Text = _date.ToShortDateString();
+			this.tbDataInstallazione.Text = this.monthCalendarInstallazione.SelectionStart.ToShortDateString();
 		}
 		/// <summary>
 		/// Resets the hover image, index 0, of only the left menu button that owns the panel now
@@ -213,8 +212,7 @@ namespace HIDBootLoader
 		}
 		private void monthCalendar_SetupContatori_DateSelected(object sender, DateRangeEventArgs e)
 		{
-			DateTime _date = this.monthCalendar_SetupContatori.SelectionStart;
-			this.textBox_SetupContatoriDataInstallazione.Text = _date.ToShortDateString();
+			this.textBox_SetupContatoriDataInstallazione.Text = this.monthCalendar_SetupContatori.SelectionStart.ToShortDateString();
 			this.textBox_SetupContatoriDataInstallazione.Enabled = true;
 			this.monthCalendar_SetupContatori.Visible = false;
 		}

@@ -76,10 +76,9 @@ namespace HIDBootLoader
 
         private void monthCalendar_WMBusSetupRepeater_DateSelected(object sender, DateRangeEventArgs e)
         {
-            DateTime time3 = monthCalendar_WMBusSetupRepeater.SelectionStart;
             // The date is written in the short date format of the current culture, so the stored
             // text depends on the machine's locale.
-            textBox_WMBusSetupRepeaterDataInstallazioneDB.Text = time3.ToShortDateString();
+            textBox_WMBusSetupRepeaterDataInstallazioneDB.Text = monthCalendar_WMBusSetupRepeater.SelectionStart.ToShortDateString();
             textBox_WMBusSetupRepeaterDataInstallazioneDB.ReadOnly = false;
             monthCalendar_WMBusSetupRepeater.Visible = false;
         }
@@ -180,7 +179,7 @@ namespace HIDBootLoader
                 button_WMBusRicercaContatoriLocaleInviaRPT.Enabled = true;
                 button_WMBusRicercaContatoriLocaleImporta.Enabled = true;
             }
-            button_WMBusRicercaContatoriLocaleEsporta.Enabled = dgvListaContatoriImpianto.Rows.Count == 0 ? false : true;
+            button_WMBusRicercaContatoriLocaleEsporta.Enabled = dgvListaContatoriImpianto.Rows.Count != 0;
             button_WMBusRicercaContatoriLocaleImporta.Enabled = true;
             button_WMBusRicercaContatoriLocaleEsporta.Enabled = true;
             button_WMBusRicercaContatoriLocaleLeggiDevList.Enabled = true;
@@ -245,8 +244,7 @@ namespace HIDBootLoader
 
         private void monthCalendar_WMBusSetupContatori_DateChanged(object sender, DateRangeEventArgs e)
         {
-            DateTime time3 = monthCalendar_WMBusSetupContatori.SelectionStart;
-            textBox_WMBusSetupContatoriDataInstallazione.Text = time3.ToShortDateString();
+            textBox_WMBusSetupContatoriDataInstallazione.Text = monthCalendar_WMBusSetupContatori.SelectionStart.ToShortDateString();
             textBox_WMBusSetupContatoriDataInstallazione.Enabled = true;
             monthCalendar_WMBusSetupContatori.Visible = false;
         }
